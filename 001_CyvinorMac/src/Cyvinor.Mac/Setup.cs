@@ -1,0 +1,16 @@
+using Utilizr.Licence;
+using libVPNNative;
+using Utilizr;
+
+namespace Engine.Mac
+{
+	public static class Setup
+	{
+		public static bool InstallVPNHelperTool()
+		{
+			var tool = new VPNHelperClient();
+			var result = tool.InstallHelperTool();
+			return result;
+		}
+    }
+}

@@ -1,0 +1,13 @@
+using AppKit;
+
+namespace Util
+{
+	public interface IViewControllerDisplayer
+	{
+		void PrepareLayout ();
+
+		void PrepareToRemoveLayout ();
+
+		NSView View { get; }
+	}
+}

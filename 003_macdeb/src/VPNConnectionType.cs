@@ -1,0 +1,10 @@
+using Foundation;
+using AppKit;
+
+namespace libVPNNative
+{
+	public enum VPNConnectionType : uint {
+		Pptp = 0,
+		CiscoIPSEC,
+	}
+}

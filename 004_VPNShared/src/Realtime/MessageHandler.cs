@@ -1,0 +1,4 @@
+namespace VPNShared.Realtime
+{
+    public delegate void MessageHandler<TMessage>(TMessage message);
+}

@@ -1,0 +1,7 @@
+namespace VPNShared.Website
+{
+    public enum VPN_URL
+    {
+        HOME, HELP, ACCOUNT, UPGRADE, FORGOT_PASSWORD, SIGNUP
+    }
+}

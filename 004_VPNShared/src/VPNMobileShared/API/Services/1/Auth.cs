@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using Utilizr;
 using Utilizr.Async;
-using Utilizr.Tasks;
 
 namespace VPNShared
 {

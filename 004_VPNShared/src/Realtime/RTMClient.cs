@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using Utilizr;
+using Utilizr.Logging;
+
+namespace VPNShared.Realtime
+{
+    /// <summary>
+    /// The realtime channel of the account: one JSON message a line, read from the push channel's stream
+    /// </summary>
+    public class RTMClient
+    {
+        readonly AppState _appState;
+        HttpWebRequest _request;
+
+        public event MessageHandler<string> RefreshAccount;
+        public event MessageHandler<string> RefreshServerList;
+        public event MessageHandler<string> FavouriteAdded;
+        public event MessageHandler<string> FavouriteRemoved;
+
+        public RTMClient(AppState appState)
+        {
+            _appState = appState;
+        }
+
+        public bool IsConnected { get; private set; }
+
+        /// <summary>
+        /// Opens the channel when signed in and not yet connected
+        /// </summary>
+        public void StartConnectionIfValid()
+        {
+            lock (this)
+            {
+                if (IsConnected || !_appState.IsLoggedIn)
+                    return;
+                IsConnected = true;
+            }
+            new Thread(Listen) { IsBackground = true, Name = "RTMClient" }.Start();
+        }
+
+        public void StopConnection()
+        {
+            lock (this)
+            {
+                IsConnected = false;
+                _request?.Abort();
+                _request = null;
+            }
+        }
+
+        void Listen()
+        {
+            try
+            {
+                var secure = Loadable<Secure>.Instance;
+                if (secure.PushTokenExpiryTimestamp < DateTime.UtcNow.AddMinutes(1).ToUnixTimestamp(DateTimeKind.Utc))
+                    _appState.APIClient.ExecuteRequest(new GetPushTokenRequest());
+
+                var request = RequestFactory.CreateStandardGetRequest(
+                    string.Format("{0}/v1/realtime/{1}", _appState.APIClient.ServiceUrl, Uri.EscapeDataString(secure.PushChannel)));
+                request.Headers["X-Push-Token"] = secure.PushToken().ToUnsecureString();
+                request.Timeout = Timeout.Infinite;
+                request.ReadWriteTimeout = Timeout.Infinite;
+                lock (this)
+                {
+                    if (!IsConnected)
+                        return;
+                    _request = request;
+                }
+                using (var response = request.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                {
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
+                        Dispatch(line);
+                }
+            }
+            catch (Exception ex)
+            {
+                if (IsConnected)
+                    Log.Exception("RTM", ex);
+            }
+            finally
+            {
+                StopConnection();
+            }
+        }
+
+        void Dispatch(string line)
+        {
+            if (string.IsNullOrWhiteSpace(line))
+                return;
+            Log.Info("RTM", "message {0}", line);
+            switch ((string)JObject.Parse(line)["type"])
+            {
+                case "refreshAccount":
+                    RefreshAccount?.Invoke(line);
+                    break;
+                case "refreshServerList":
+                    RefreshServerList?.Invoke(line);
+                    break;
+                case "favouriteAdded":
+                    FavouriteAdded?.Invoke(line);
+                    break;
+                case "favouriteRemoved":
+                    FavouriteRemoved?.Invoke(line);
+                    break;
+            }
+        }
+    }
+}

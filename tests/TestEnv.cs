@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using Utilizr.Info;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// Points the app's data folder at a temporary folder and lays the brand config where the app finds it.
+    /// </summary>
+    public static class TestEnv
+    {
+        public static readonly string RepoRoot;
+
+        static TestEnv()
+        {
+            var dir = AppInfo.AppDirectory;
+            while (!File.Exists(Path.Combine(dir, "Cyvinor.sln")))
+                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            RepoRoot = dir;
+            var data = Path.Combine(Path.GetTempPath(), "cyvinor-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("UTILIZR_DATA_DIR", data);
+            var resources = Path.Combine(AppInfo.AppDirectory, "..", "Resources");
+            Directory.CreateDirectory(resources);
+            File.Copy(Path.Combine(RepoRoot, "002_GUI", "Resources", "config.json"), Path.Combine(resources, "config.json"), true);
+        }
+
+        public static void Init()
+        {
+        }
+    }
+}

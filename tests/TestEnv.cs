@@ -22,6 +22,7 @@ namespace Tests
             RepoRoot = dir;
             var data = Path.Combine(Path.GetTempPath(), "cyvinor-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("UTILIZR_DATA_DIR", data);
+            Environment.SetEnvironmentVariable("STANDIN_STATE_DIR", Path.Combine(data, "standin"));
             var resources = Path.Combine(AppInfo.AppDirectory, "..", "Resources");
             Directory.CreateDirectory(resources);
             File.Copy(Path.Combine(RepoRoot, "002_GUI", "Resources", "config.json"), Path.Combine(resources, "config.json"), true);
@@ -29,6 +30,13 @@ namespace Tests
 
         public static void Init()
         {
+        }
+
+        /// <summary>Waits for the next item, failing after a while.</summary>
+        public static T Next<T>(System.Collections.Concurrent.BlockingCollection<T> items, int seconds = 10)
+        {
+            Assert.True(items.TryTake(out var item, seconds * 1000), "nothing arrived in time");
+            return item;
         }
     }
 }

@@ -6,5 +6,7 @@ namespace libVPNNative
 	public enum VPNConnectionType : uint {
 		Pptp = 0,
 		CiscoIPSEC,
+		IPSec_TCP,
+		IPSec_UDP,
 	}
 }

@@ -1,4 +1,3 @@
-using Utilizr.Licence;
 using libVPNNative;
 using Utilizr;
 

@@ -7,9 +7,7 @@ using Utilizr.Conversion;
 using System.Threading;
 using Foundation;
 using Utilizr.Info;
-using Utilizr.Reflection;
 using System.Collections.Generic;
-using Utilizr.Windows;
 using System.Runtime.Versioning;
 using libVPNNative;
 using VPNShared;
@@ -73,7 +71,7 @@ namespace Engine.Mac
 
                         VPNApp.HelperClient.GetConnectionStatusForConnectionWithName(connectionName, new Action<VPNConnectionStatus, NSError>((stat, e) =>
                         {
-                            if (stat == VPNConnectionStatus.CONNECTED || stat == VPNConnectionStatus.CONNECTING)
+                            if (stat == VPNConnectionStatus.Connected || stat == VPNConnectionStatus.Connecting)
                                 HandleCallback(stat, e);
                         }));
                     }
@@ -104,7 +102,7 @@ namespace Engine.Mac
         {
             VPNApp.HelperClient.AddCallback(new StatusCallback((status, error) =>
             {
-                if (status == VPNConnectionStatus.CALLBACK_COMPLETE)
+                if (status == VPNConnectionStatus.RegisteredCallback)
                 {
                     Log.Info("callback registered");
                     if (complete != null)
@@ -122,8 +120,8 @@ namespace Engine.Mac
             Log.Info("HandleCallback: " + connectionStatus.ToString("G", null));
             switch (connectionStatus)
             {
-                case VPNConnectionStatus.DISCONNECT_FAIL:
-                case VPNConnectionStatus.CONNECT_FAIL:
+                case VPNConnectionStatus.InvalidService:
+                case VPNConnectionStatus.Error:
                     {
                         if (error != null)
                         {
@@ -133,16 +131,16 @@ namespace Engine.Mac
                         }
                         break;
                     }
-                case VPNConnectionStatus.DISCONNECTING:
+                case VPNConnectionStatus.Disconnecting:
                     ConnectionState = ConnectionState.DISCONNECTING;
                     break;
-                case VPNConnectionStatus.CONNECTING:
+                case VPNConnectionStatus.Connecting:
                     ConnectionState = ConnectionState.CONNECTING;
                     break;
-                case VPNConnectionStatus.CONNECTED:
+                case VPNConnectionStatus.Connected:
                     ConnectionState = ConnectionState.CONNECTED;
                     break;
-                case VPNConnectionStatus.DISCONNECTED:
+                case VPNConnectionStatus.Disconnected:
                     ConnectionState = ConnectionState.DISCONNECTED;
                     break;
             }

@@ -3,10 +3,7 @@ using Utilizr.Async;
 using System.Threading;
 using System.Net;
 using System.Diagnostics;
-using Utilizr.Windows;
 using System.ComponentModel;
-using Utilizr.VersioningSystem;
-using Utilizr.Environments;
 using System.IO;
 using GetText;
 using Utilizr.Info;
@@ -19,10 +16,8 @@ using System.Security.Cryptography;
 using Utilizr;
 using VPNShared.SoftwareUpdate;
 using VPNShared;
-using VPNShared.Models;
 using Utilizr.FileSystem;
 using Utilizr.Conversion;
-using Utilizr.Security;
 
 namespace Engine.Mac
 {
@@ -129,7 +124,7 @@ namespace Engine.Mac
                 Exception exception = null;
                 client.DownloadProgressChanged += (object sender, DownloadProgressChangedEventArgs args) =>
                 {
-                    OnUpdateStatusChanged(L._("Downloading updates.."), args.ProgressPercentage);                
+                    OnUpdateStatusChanged(L._("Downloading updates.."), args.ProgressPercentage / 100d);                
                 };
 
                 client.DownloadFileCompleted += (object sender, AsyncCompletedEventArgs args) =>

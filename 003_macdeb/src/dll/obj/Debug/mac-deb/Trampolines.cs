@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using Foundation;
 using ObjCRuntime;
 namespace ObjCRuntime {
-	internal static class Trampolines {
+	internal static partial class Trampolines {
 		[DllImport ("/usr/lib/libobjc.dylib", EntryPoint="_Block_copy")]
 		static extern IntPtr _Block_copy (IntPtr ptr);
 

@@ -13,6 +13,7 @@ namespace Tests
     public static class TestEnv
     {
         public static readonly string RepoRoot;
+        public static readonly StandIn.Api.ApiServer Server;
 
         static TestEnv()
         {
@@ -26,6 +27,14 @@ namespace Tests
             var resources = Path.Combine(AppInfo.AppDirectory, "..", "Resources");
             Directory.CreateDirectory(resources);
             File.Copy(Path.Combine(RepoRoot, "002_GUI", "Resources", "config.json"), Path.Combine(resources, "config.json"), true);
+
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            var port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            Server = new StandIn.Api.ApiServer(Path.Combine(RepoRoot, "stubs", "ApiServer", "data"));
+            Server.Start(port);
+            Utilizr.Loadable<VPNShared.Config>.Instance.ApiServiceUrl = "http://localhost:" + port;
         }
 
         public static void Init()

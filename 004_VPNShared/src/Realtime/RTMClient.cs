@@ -15,6 +15,7 @@ namespace VPNShared.Realtime
     {
         readonly AppState _appState;
         HttpWebRequest _request;
+        bool _started;
 
         public event MessageHandler<string> RefreshAccount;
         public event MessageHandler<string> RefreshServerList;
@@ -26,6 +27,9 @@ namespace VPNShared.Realtime
             _appState = appState;
         }
 
+        /// <summary>
+        /// Gets a value indicating whether the channel's stream is open
+        /// </summary>
         public bool IsConnected { get; private set; }
 
         /// <summary>
@@ -35,9 +39,9 @@ namespace VPNShared.Realtime
         {
             lock (this)
             {
-                if (IsConnected || !_appState.IsLoggedIn)
+                if (_started || !_appState.IsLoggedIn)
                     return;
-                IsConnected = true;
+                _started = true;
             }
             new Thread(Listen) { IsBackground = true, Name = "RTMClient" }.Start();
         }
@@ -46,7 +50,7 @@ namespace VPNShared.Realtime
         {
             lock (this)
             {
-                IsConnected = false;
+                _started = IsConnected = false;
                 _request?.Abort();
                 _request = null;
             }
@@ -54,26 +58,28 @@ namespace VPNShared.Realtime
 
         void Listen()
         {
+            HttpWebRequest request = null;
             try
             {
                 var secure = Loadable<Secure>.Instance;
                 if (secure.PushTokenExpiryTimestamp < DateTime.UtcNow.AddMinutes(1).ToUnixTimestamp(DateTimeKind.Utc))
                     _appState.APIClient.ExecuteRequest(new GetPushTokenRequest());
 
-                var request = RequestFactory.CreateStandardGetRequest(
+                request = RequestFactory.CreateStandardGetRequest(
                     string.Format("{0}/v1/realtime/{1}", _appState.APIClient.ServiceUrl, Uri.EscapeDataString(secure.PushChannel)));
                 request.Headers["X-Push-Token"] = secure.PushToken().ToUnsecureString();
                 request.Timeout = Timeout.Infinite;
                 request.ReadWriteTimeout = Timeout.Infinite;
                 lock (this)
                 {
-                    if (!IsConnected)
+                    if (!_started)
                         return;
                     _request = request;
                 }
                 using (var response = request.GetResponse())
                 using (var reader = new StreamReader(response.GetResponseStream()))
                 {
+                    IsConnected = true;
                     string line;
                     while ((line = reader.ReadLine()) != null)
                         Dispatch(line);
@@ -81,12 +87,19 @@ namespace VPNShared.Realtime
             }
             catch (Exception ex)
             {
-                if (IsConnected)
+                if (_started)
                     Log.Exception("RTM", ex);
             }
             finally
             {
-                StopConnection();
+                lock (this)
+                {
+                    if (_request == request)
+                    {
+                        _started = IsConnected = false;
+                        _request = null;
+                    }
+                }
             }
         }
 

@@ -79,6 +79,7 @@ namespace Tests
             Assert.DoesNotContain("password-987654", file);
             Assert.Equal("token-123456", secure.Token().ToUnsecureString());
             Assert.Equal("password-987654", secure.Pwd().ToUnsecureString());
+            secure.EncryptedToken = null;
         }
 
         [Fact]

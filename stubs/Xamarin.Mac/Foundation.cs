@@ -1,5 +1,7 @@
-// Stand-in of Xamarin.Mac's Foundation: objects, strings, errors, dates and the binding attributes.
+// Stand-in of Xamarin.Mac's Foundation: objects, strings, errors, dates, timers, notifications and the binding attributes.
 using System;
+using System.Linq;
+using System.Reflection;
 using ObjCRuntime;
 
 namespace Foundation
@@ -16,7 +18,53 @@ namespace Foundation
             Handle = Runtime.Register(this, handle);
         }
 
+        public NSObject(NSCoder coder) : this()
+        {
+        }
+
         public IntPtr Handle { get; private set; }
+
+        public virtual void AwakeFromNib()
+        {
+        }
+
+        /// <summary>Runs inline on the main loop's thread or when no main loop runs; otherwise queued to it and waited for.</summary>
+        public void InvokeOnMainThread(Action action)
+        {
+            MainLoop.Invoke(action);
+        }
+
+        public void BeginInvokeOnMainThread(Action action)
+        {
+            MainLoop.Post(action);
+        }
+
+        /// <summary>Calls the method exported or [Action]-marked with that selector, after the delay on the main loop.</summary>
+        public void PerformSelector(Selector selector, NSObject argument, double delay)
+        {
+            MainLoop.Post(() => Send(this, selector.Name, argument));
+        }
+
+        public virtual NSObject Copy()
+        {
+            return (NSObject)MemberwiseClone();
+        }
+
+        /// <summary>Sends selector to target: the method exported or [Action]-marked with it; false when it has none.</summary>
+        public static bool Send(object target, string selector, object argument)
+        {
+            for (var type = target?.GetType(); type != null; type = type.BaseType)
+            {
+                var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .FirstOrDefault(m => m.GetCustomAttributes<ExportAttribute>().Any(a => a.Selector == selector));
+                if (method != null)
+                {
+                    method.Invoke(target, method.GetParameters().Length == 0 ? new object[0] : new[] { argument });
+                    return true;
+                }
+            }
+            return false;
+        }
 
         public virtual string Description
         {
@@ -101,6 +149,19 @@ namespace Foundation
         }
 
         public string Selector { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public class ActionAttribute : ExportAttribute
+    {
+        public ActionAttribute(string selector) : base(selector)
+        {
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public class OutletAttribute : Attribute
+    {
     }
 
     [AttributeUsage(AttributeTargets.Class)]

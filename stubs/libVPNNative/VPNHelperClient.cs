@@ -34,18 +34,9 @@ namespace libVPNNative
             public Dictionary<string, Connection> Connections { get; set; } = new Dictionary<string, Connection>();
         }
 
-        public static string StateDirectory
-        {
-            get
-            {
-                return Environment.GetEnvironmentVariable("STANDIN_STATE_DIR")
-                    ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".cyvinor-standin");
-            }
-        }
-
         static string StatePath
         {
-            get { return Path.Combine(StateDirectory, "helper.json"); }
+            get { return Path.Combine(StandInState.Directory, "helper.json"); }
         }
 
         /// <summary>Reads the state, lets change alter it, and writes it back.</summary>
@@ -55,7 +46,7 @@ namespace libVPNNative
             {
                 var state = File.Exists(StatePath) ? JsonConvert.DeserializeObject<State>(File.ReadAllText(StatePath)) : new State();
                 var result = change(state);
-                Directory.CreateDirectory(StateDirectory);
+                Directory.CreateDirectory(StandInState.Directory);
                 File.WriteAllText(StatePath, JsonConvert.SerializeObject(state, Formatting.Indented));
                 return result;
             }

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Diagnostics;
 
 using Utilizr.Logging;
-using Utilizr.ExceptionHandling;
 using System.Runtime.InteropServices;
 using AppKit;
 using Engine.Mac;
@@ -14,7 +13,6 @@ using Utilizr.Info;
 using System.Reflection;
 using Foundation;
 using Utilizr;
-using Utilizr.Licence;
 
 namespace GUI.Mac
 {
@@ -320,7 +318,7 @@ namespace GUI.Mac
 		[Action("showHelp:")]
 		void showHelp(NSObject sender) 
 		{
-			VPNApp.AppState.WebsiteLinks.LoginToWebsite(Website.VPN_URL.HelpGuides);
+			VPNApp.AppState.WebsiteLinks.LoginToWebsite(VPNShared.Website.VPN_URL.HELP);
 		}
 
 		void ReleaseDesignerOutlets()

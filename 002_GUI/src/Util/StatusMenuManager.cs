@@ -117,7 +117,7 @@ namespace Util
 			}
 
 			switch (Engine.Mac.VPNApp.AppState.VPNController.ConnectionState) {
-			case VPNShared.ConnectionState.NOT_CONNECTED:
+			case VPNShared.ConnectionState.DISCONNECTED:
 			case VPNShared.ConnectionState.DISCONNECTING:
 				ConnectItem.Title = GetText.L._ ("Connect");
 				ConnectItem.State = NSCellStateValue.Off;
@@ -178,7 +178,7 @@ namespace Util
 			ConnectItem = new NSMenuItem (GetText.L._ ("Connect"), 
 				                            delegate(object s, EventArgs e) {
 				VPNShared.ConnectionState connectionState = Engine.Mac.VPNApp.AppState.VPNController.ConnectionState;
-				if (connectionState == VPNShared.ConnectionState.NOT_CONNECTED || connectionState == VPNShared.ConnectionState.DISCONNECTING) {
+				if (connectionState == VPNShared.ConnectionState.DISCONNECTED || connectionState == VPNShared.ConnectionState.DISCONNECTING) {
 					if (Engine.Mac.VPNApp.AppState.VPNController.CurrentServer () != null) {
 						ConnectionHelper.Connect (Engine.Mac.VPNApp.AppState.VPNController.CurrentServer ());
 					}

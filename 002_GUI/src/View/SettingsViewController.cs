@@ -43,6 +43,8 @@ namespace View
 		{
 		}
 
+		NSView IViewControllerDisplayer.View { get { return base.View; } }
+
 		//strongly typed view accessor
 		public new SettingsView View
 		{
@@ -101,7 +103,7 @@ namespace View
 
 			accountButton.Alignment = NSTextAlignment.Center;
 			accountButton.Activated += (sender, e) => {
-				AppState.WebsiteLinks.LoginToWebsite(VPNShared.Website.VPN_URL.WEBX);
+				VPNApp.AppState.WebsiteLinks.LoginToWebsite(VPNShared.Website.VPN_URL.ACCOUNT);
 			};
 
 			logoutButton.Layer.BackgroundColor = greenColor.CGColor;
@@ -110,7 +112,7 @@ namespace View
 			logoutButton.AttributedTitle = ButtonTitleWithString ("LOGOUT", logoutButton.Font);
 
 			logoutButton.Activated += (sender, e) => { 
-				AppState.LogOut (manualDisconnect:true);
+				VPNApp.AppState.LogOut (true);
 			};
 
 			updatePasswordButton.Layer.BackgroundColor = greenColor.CGColor;
@@ -133,7 +135,7 @@ namespace View
 
 			var protocols = new NSMenu ();
 
-			foreach (var connectionType in AppState.VPNController.GetAvailableProtocols ()) {
+			foreach (var connectionType in VPNApp.AppState.VPNController.GetAvailableProtocols ()) {
 				var item = new NSMenuItem (ConnectionHelper.DisplayName (connectionType));
 				protocols.AddItem (item);	
 			}
@@ -151,7 +153,7 @@ namespace View
 			protocolPopup.Activated += (sender, e) => {
 				var selected = protocolPopup.SelectedItem;
 
-				foreach (var connectionType in AppState.VPNController.GetAvailableProtocols()) {
+				foreach (var connectionType in VPNApp.AppState.VPNController.GetAvailableProtocols()) {
 					if (selected.Title == ConnectionHelper.DisplayName (connectionType)) {
 						Loadable<Settings>.Instance.Protocol = connectionType;
 						Loadable<Settings>.Instance.Save ();
@@ -268,13 +270,13 @@ namespace View
 					passwordProgress.StartAnimation (this);
 					updatePasswordButton.AlphaValue = 0.3f;
 
-					AppState.ChangePasswordAsync (password, o => {
+					VPNApp.AppState.ChangePasswordAsync (password, o => {
 						InvokeOnMainThread(() => {
 							passwordProgress.StopAnimation (this);
 							IsUpdatingPassword = false;
 							updatePasswordButton.AlphaValue = 1.0f;
 							try {
-								AppState.EndChangePasswordAsync (o);
+								VPNApp.AppState.EndChangePasswordAsync (o);
 								passwordField.StringValue = string.Empty;
 								confirmPasswordField.StringValue = string.Empty;	
 							} catch (Exception) {

@@ -69,7 +69,7 @@ namespace GUI.Mac
 			c.Connecting += (sender, server, error) => HandleStateChange (server, VPNShared.ConnectionState.CONNECTING);
 			c.Connected += (sender, server, error) => HandleStateChange (server, VPNShared.ConnectionState.CONNECTED);
 			c.Disconnecting += (sender, server, error) => HandleStateChange (server, VPNShared.ConnectionState.DISCONNECTING);
-			c.Disconnected += (sender, server, error) => HandleStateChange (server, VPNShared.ConnectionState.NOT_CONNECTED);
+			c.Disconnected += (sender, server, error) => HandleStateChange (server, VPNShared.ConnectionState.DISCONNECTED);
 
 			statusTitle.Clicked += OnStatusClicked;
 			lightImage.Clicked += OnStatusClicked;
@@ -86,7 +86,7 @@ namespace GUI.Mac
 			var city = Loadable<ServerList>.Instance.GetCityForServer (server);
 			if (city != null) {
 				if ((c == VPNShared.ConnectionState.CONNECTED || c == VPNShared.ConnectionState.CONNECTING)) {
-					MainWindowController.Instance.ShowCity (city, hideListAfter: false);
+					MainWindowController.Instance.ShowCity (city);
 				}
 			}
 		}
@@ -122,7 +122,7 @@ namespace GUI.Mac
 					statusTitle.TextColor = ColorHelper.AMBER_COLOR;
 					lightImage.Image = NSImage.ImageNamed ("light_connecting");
 					break;
-				case VPNShared.ConnectionState.NOT_CONNECTED:
+				case VPNShared.ConnectionState.DISCONNECTED:
 					statusTitle.StringValue = GetText.L._ ("NOT CONNECTED");
 					statusTitle.TextColor = ColorHelper.RED_COLOR;
 					lightImage.Image = NSImage.ImageNamed ("light_not_connected");
@@ -194,7 +194,7 @@ namespace GUI.Mac
 		[Action ("helpClicked:")]
 		void helpClicked (Foundation.NSObject sender)
 		{
-			VPNApp.AppState.WebsiteLinks.LoginToWebsite (VPNShared.Website.VPN_URL.SUPPORT);
+			VPNApp.AppState.WebsiteLinks.LoginToWebsite (VPNShared.Website.VPN_URL.HELP);
 		}
 
 		[Action ("settingsClicked:")]

@@ -24,6 +24,8 @@ namespace XIB
 		
 		private VPNCity City { get; set; }
 
+		NSView IViewControllerDisplayer.View { get { return base.View; } }
+
 		public ServerConnectView View 
         {
             get
@@ -267,7 +269,7 @@ namespace XIB
             }
             else
             {
-                VPNApp.AppState.WebsiteLinks.LoginToWebsite(Website.VPN_URL.Pricing);
+                VPNApp.AppState.WebsiteLinks.LoginToWebsite(VPNShared.Website.VPN_URL.UPGRADE);
             }
         }
 

@@ -212,7 +212,7 @@ namespace GUI.Mac
 		[Action("forgotPasswordClicked:")]
 		void forgotPasswordClicked(NSObject sender)
 		{
-			VPNApp.AppState.WebsiteLinks.LoginToWebsite(Website.VPN_URL.ForgotPassword);
+			VPNApp.AppState.WebsiteLinks.LoginToWebsite(VPNShared.Website.VPN_URL.FORGOT_PASSWORD);
 		}
 
 

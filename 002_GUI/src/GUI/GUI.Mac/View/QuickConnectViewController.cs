@@ -93,6 +93,8 @@ namespace VIewController
 
         }
 
+        NSView IViewControllerDisplayer.View { get { return base.View; } }
+
         new public QuickConnectView View {
             get {
                 return (QuickConnectView)base.View;

@@ -2,13 +2,9 @@ using System;
 using Foundation;
 using AppKit;
 using System.Collections.Concurrent;
-using QuartzCore;
 using Utilizr.Logging;
-using Utilizr.NonUI;
 using Utilizr;
 using CoreGraphics;
-using Utilizr.Licence;
-using Utilizr.Ntp;
 
 namespace GUI.Mac
 {

@@ -5,18 +5,15 @@ using AppKit;
 
 using Util;
 
-using GUI.Mac.Util;
 
 using Engine.Mac;
 
 using VPNShared;
 using Utilizr;
 using Utilizr.Logging;
-using GUI.Mac.View;
+using View;
 
-using VPNShared.Models;
 using System.Linq;
-using Utilizr.Gui;
 
 namespace GUI.Mac
 {
@@ -98,7 +95,7 @@ namespace GUI.Mac
 				Banner = new BannerView (new CoreGraphics.CGRect (0, 20, View.Frame.Width - 10, 32), UpgradeBannerText);
 				Banner.AutoresizingMask = NSViewResizingMask.MinXMargin | NSViewResizingMask.WidthSizable | NSViewResizingMask.MaxXMargin;
 				Banner.Clicked += (object sender, EventArgs e) => {
-					VPNApp.AppState.WebsiteLinks.LoginToWebsite (VPNShared.Website.VPN_URL.Upgrade);
+					VPNApp.AppState.WebsiteLinks.LoginToWebsite (VPNShared.Website.VPN_URL.UPGRADE);
 				};
 				View.AddSubview (Banner);
 				scrollParent.Frame = new CoreGraphics.CGRect (scrollParent.Frame.X, Banner.Frame.Bottom + 10, scrollParent.Frame.Width, spacerView.Frame.Top - Banner.Frame.Bottom);
@@ -177,10 +174,10 @@ namespace GUI.Mac
 
 			var control = VPNApp.AppState.VPNController;
 			control.Connected += (object sender, VPNServer server, Exception error) => {
-				HandleStateChange (ConnectionState.Connected);
+				HandleStateChange (ConnectionState.CONNECTED);
 			};
 			control.Disconnected += (object sender, VPNServer server, Exception error) => {
-				HandleStateChange (ConnectionState.Disconnected);
+				HandleStateChange (ConnectionState.DISCONNECTED);
 			};
 
 			UpdateMainList ();
@@ -265,6 +262,8 @@ namespace GUI.Mac
 		}
 
 		#region UI Events
+
+		NSView IViewControllerDisplayer.View { get { return base.View; } }
 
 		public new SideMenuView View {
 			get {

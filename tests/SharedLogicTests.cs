@@ -67,19 +67,19 @@ namespace Tests
         [Fact]
         public void Secure_KeepsSecretsEncryptedAndGivesThemBack()
         {
-            Assert.Equal(string.Empty, new Secure().Token().ToUnsecureString());
+            var secure = new Secure();
+            Assert.Equal(string.Empty, secure.Token().ToUnsecureString());
 
-            var secure = Loadable<Secure>.Instance;
             secure.Token("token-123456");
             secure.Pwd("password-987654");
-            Loadable<Secure>.SaveInstance();
+            var path = System.IO.Path.Combine(AppInfo.DataDirectory, "secure-test.json");
+            secure.Save(path);
 
-            var file = File.ReadAllText(Directory.GetFiles(AppInfo.DataDirectory, "Secure.json").Single());
+            var file = File.ReadAllText(path);
             Assert.DoesNotContain("token-123456", file);
             Assert.DoesNotContain("password-987654", file);
             Assert.Equal("token-123456", secure.Token().ToUnsecureString());
             Assert.Equal("password-987654", secure.Pwd().ToUnsecureString());
-            secure.EncryptedToken = null;
         }
 
         [Fact]

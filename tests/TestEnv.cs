@@ -8,7 +8,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Points the app's data folder at a temporary folder and lays the brand config where the app finds it.
+    /// Points the app's data and the stand-ins' state at a temporary folder, lays the app's resources where the
+    /// program finds them, and hosts the API stand-in on a free port.
     /// </summary>
     public static class TestEnv
     {
@@ -26,7 +27,8 @@ namespace Tests
             Environment.SetEnvironmentVariable("STANDIN_STATE_DIR", Path.Combine(data, "standin"));
             var resources = Path.Combine(AppInfo.AppDirectory, "..", "Resources");
             Directory.CreateDirectory(resources);
-            File.Copy(Path.Combine(RepoRoot, "002_GUI", "Resources", "config.json"), Path.Combine(resources, "config.json"), true);
+            foreach (var file in Directory.GetFiles(Path.Combine(RepoRoot, "002_GUI", "Resources")))
+                File.Copy(file, Path.Combine(resources, Path.GetFileName(file)), true);
 
             var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             free.Start();

@@ -167,9 +167,9 @@ namespace AppKit
 
         static NSView Find(NSView root, string name)
         {
-            var view = FindAll(root).FirstOrDefault(v => v.OutletName == name);
+            var view = FindAll(root).FirstOrDefault(v => v.OutletName == name) ?? FindAll(root).FirstOrDefault(v => v.GetType().Name == name);
             if (view == null)
-                throw new InvalidOperationException("no visible view named " + name);
+                throw new InvalidOperationException("no visible view named (or of class) " + name);
             return view;
         }
 
@@ -263,8 +263,8 @@ namespace AppKit
             var shown = view.OutletName != null || description.Length > 0;
             if (shown)
             {
-                text.AppendLine(string.Format("{0}{1}: {2} {3}{4}{5}", indent, view.OutletName ?? "-", view.GetType().Name, description,
-                    view.Hidden ? " [hidden]" : "", view is NSControl c && !c.Enabled ? " [disabled]" : "").TrimEnd());
+                text.AppendLine(string.Format("{0}{1}: {2}{3}{4}{5}", indent, view.OutletName ?? "-", view.GetType().Name, description.Length > 0 ? " " + description : "",
+                    view.Hidden ? " [hidden]" : "", view is NSControl c && !c.Enabled ? " [disabled]" : ""));
             }
             if (view.Hidden)
                 return;

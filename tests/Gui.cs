@@ -13,10 +13,65 @@ namespace Tests
     {
         static readonly StringWriter Output = new StringWriter();
 
+        static readonly string OpenedUrls = Path.Combine(Path.GetTempPath(), "opened-" + Guid.NewGuid().ToString("N"));
+
         static Gui()
         {
             TestEnv.Init();
             Console.SetOut(TextWriter.Synchronized(Output));
+            var bin = Directory.CreateDirectory(OpenedUrls + "-bin").FullName;
+            File.WriteAllText(Path.Combine(bin, "open"), "#!/bin/sh\necho \"$1\" >> " + OpenedUrls + "\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "open")).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
+        }
+
+        /// <summary>The URL that the program opened last (the test's own `open` records them).</summary>
+        public static string LastOpenedUrl()
+        {
+            WaitFor(() => File.Exists(OpenedUrls));
+            Thread.Sleep(200);
+            var lines = File.ReadAllLines(OpenedUrls);
+            File.Delete(OpenedUrls);
+            return lines[lines.Length - 1];
+        }
+
+        /// <summary>Starts signed in to a new account, the helper installed and nothing connected: the main window.</summary>
+        public static string StartSignedIn()
+        {
+            libVPNNative.VPNHelperClient.WithState(s => s.Installed = true);
+            var controller = Engine.Mac.VPNApp.AppState.VPNController;
+            WaitFor(() => controller.ConnectionState != VPNShared.ConnectionState.CONNECTING);
+            if (controller.IsConnected)
+            {
+                controller.DisconnectAsync();
+                WaitFor(() => !controller.IsConnected);
+            }
+            var email = AccountTests.SignUp();
+            Utilizr.Loadable<VPNShared.Recents>.Instance.CityNames.Clear();
+            Launch(true);
+            Assert.IsType<MainWindow>(KeyWindow);
+            return email;
+        }
+
+        /// <summary>Waits until the program has printed the text (an alert, a notification).</summary>
+        public static string WaitForOutput(string text)
+        {
+            var all = string.Empty;
+            WaitFor(() => (all += TakeOutput()).Contains(text));
+            return all;
+        }
+
+        public static string Show()
+        {
+            return Do("show");
+        }
+
+        /// <summary>Waits until the key window shows the text.</summary>
+        public static string WaitToShow(string text)
+        {
+            var shown = string.Empty;
+            WaitFor(() => (shown = Show()).Contains(text));
+            return shown;
         }
 
         public static NSWindow KeyWindow

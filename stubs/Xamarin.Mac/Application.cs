@@ -229,8 +229,8 @@ namespace AppKit
                 case NSPopUpButton popup:
                     return "\"" + popup.Title + "\" of " + string.Join(", ", popup.Menu.ItemArray().Select(i => i.Title));
                 case NSButton button:
-                    return (button.Title.Length > 0 ? "\"" + button.Title + "\"" : "") + (button.Image != null ? " image " + button.Image.Name : "")
-                        + (button.IsCheckBox ? (button.State == NSCellStateValue.On ? " [x]" : " [ ]") : "");
+                    return ((button.Title.Length > 0 ? "\"" + button.Title + "\"" : "") + (button.Image != null ? " image " + button.Image.Name : "")
+                        + (button.IsCheckBox ? (button.State == NSCellStateValue.On ? " [x]" : " [ ]") : "")).Trim();
                 case NSImageView image:
                     return image.Image != null ? "image " + image.Image.Name : "";
                 case NSTextField field:

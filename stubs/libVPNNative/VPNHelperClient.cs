@@ -47,7 +47,12 @@ namespace libVPNNative
                 var state = File.Exists(StatePath) ? JsonConvert.DeserializeObject<State>(File.ReadAllText(StatePath)) : new State();
                 var result = change(state);
                 Directory.CreateDirectory(StandInState.Directory);
-                File.WriteAllText(StatePath, JsonConvert.SerializeObject(state, Formatting.Indented));
+                var written = StatePath + "." + Process.GetCurrentProcess().Id;
+                File.WriteAllText(written, JsonConvert.SerializeObject(state, Formatting.Indented));
+                if (File.Exists(StatePath))
+                    File.Replace(written, StatePath, null);
+                else
+                    File.Move(written, StatePath);
                 return result;
             }
         }

@@ -178,9 +178,9 @@ namespace Tests
             Assert.NotNull(manager.CheckForUpdatesAsync("live", true, null));
             Assert.Equal("none True", TestEnv.Next(results));
 
-            for (var i = 0; i < 50 && manager.CheckForUpdatesAsync("beta", false, null) == null; i++)
+            for (var i = 0; i < 50 && manager.CheckForUpdatesAsync("internal", false, null) == null; i++)
                 Thread.Sleep(100);
-            Assert.Equal("failed False The remote server returned an error: (404) No such update Cyvinor-1.0.66.tar.gz.", TestEnv.Next(results));
+            Assert.Equal("failed False The remote server returned an error: (404) No such update Cyvinor-1.0.67.tar.gz.", TestEnv.Next(results));
         }
     }
 }

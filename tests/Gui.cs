@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using AppKit;
 using Foundation;
@@ -66,12 +67,20 @@ namespace Tests
             return Do("show");
         }
 
-        /// <summary>Waits until the key window shows the text.</summary>
-        public static string WaitToShow(string text)
+        /// <summary>Waits until the key window shows all the texts.</summary>
+        public static string WaitToShow(params string[] texts)
         {
             var shown = string.Empty;
-            WaitFor(() => (shown = Show()).Contains(text));
+            WaitFor(() => texts.All((shown = Show().Replace("\r", string.Empty)).Contains));
             return shown;
+        }
+
+        /// <summary>Waits until the status-bar menu shows all the texts.</summary>
+        public static string WaitForMenu(params string[] texts)
+        {
+            var menu = string.Empty;
+            WaitFor(() => texts.All((menu = Do("menu").Replace("\r", string.Empty)).Contains));
+            return menu;
         }
 
         public static NSWindow KeyWindow

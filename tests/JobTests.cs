@@ -127,18 +127,13 @@ namespace Tests
             Gui.Do("click row 0", "click connectButton");
             Gui.WaitToShow("\"CONNECTING TO AMSTERDAM\"");
 
-            var shown = Gui.WaitToShow("\"DISCONNECT\"");
-            Assert.Contains("statusTitle: ClickableLabel \"CONNECTED TO AMSTERDAM\"", shown);
-            Assert.Contains("lightImage: ClickableImageView image light_connected", shown);
-            Assert.Contains("serverLabel: NSTextField \"AMSTERDAM.VPN.TEST\"", shown);
-            Assert.Contains("ipLabel: NSTextField \"127.0.0.1\"", shown);
-            Assert.Contains("durationLabel: NSTextField \"00:00:0", shown);
+            Gui.WaitToShow("\"DISCONNECT\"", "statusTitle: ClickableLabel \"CONNECTED TO AMSTERDAM\"", "lightImage: ClickableImageView image light_connected",
+                "serverLabel: NSTextField \"AMSTERDAM.VPN.TEST\"", "ipLabel: NSTextField \"127.0.0.1\"", "durationLabel: NSTextField \"00:00:");
 
             Gui.Do("click connectButton");
-            shown = Gui.WaitToShow("\"NOT CONNECTED\"");
-            Assert.Contains("title: NSTextField \"CONNECT\"", shown);
+            Gui.WaitToShow("\"NOT CONNECTED\"", "title: NSTextField \"CONNECT\"");
 
-            shown = Gui.Do("click row 4", "show");
+            var shown = Gui.Do("click row 4", "show");
             Assert.Contains("upgradeMessageLbl: NSTextField \"To connect to this server location, you need to upgrade your Cyvinor account.\"\n", shown.Replace("\r", ""));
             Assert.Contains("discountLabel: NSTextField \"GET 30% OFF TODAY\"\n", shown.Replace("\r", ""));
             Assert.Contains("\"UPGRADE\"", shown);

@@ -30,10 +30,7 @@ namespace Tests
             foreach (var file in Directory.GetFiles(Path.Combine(RepoRoot, "002_GUI", "Resources")))
                 File.Copy(file, Path.Combine(resources, Path.GetFileName(file)), true);
 
-            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            free.Start();
-            var port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            var port = FreePort();
             Server = new StandIn.Api.ApiServer(Path.Combine(RepoRoot, "stubs", "ApiServer", "data"));
             Server.Start(port);
             Utilizr.Loadable<VPNShared.Config>.Instance.ApiServiceUrl = "http://localhost:" + port;
@@ -41,6 +38,35 @@ namespace Tests
 
         public static void Init()
         {
+        }
+
+        public static int FreePort()
+        {
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            var port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
+        }
+
+        /// <summary>Runs a command to its end and returns its output.</summary>
+        public static string Run(string command, string arguments, string input = null, System.Collections.Generic.IDictionary<string, string> environment = null)
+        {
+            var info = new System.Diagnostics.ProcessStartInfo(command, arguments)
+            {
+                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
+            };
+            foreach (var pair in environment ?? new System.Collections.Generic.Dictionary<string, string>())
+                info.EnvironmentVariables[pair.Key] = pair.Value;
+            using (var process = System.Diagnostics.Process.Start(info))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                process.StandardInput.Write(input ?? string.Empty);
+                process.StandardInput.Close();
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output + error.Result;
+            }
         }
 
         /// <summary>Waits for the next item, failing after a while.</summary>

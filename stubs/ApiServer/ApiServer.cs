@@ -75,8 +75,11 @@ namespace StandIn.Api
         public void Stop()
         {
             _listener.Close();
-            foreach (var queue in _listeners.Values.SelectMany(i => i))
-                queue.CompleteAdding();
+            foreach (var queues in _listeners.Values)
+            {
+                lock (queues)
+                    queues.ForEach(queue => queue.CompleteAdding());
+            }
         }
 
         /// <summary>Changes an account's plan: only a test's own call does this (no HTTP route).</summary>

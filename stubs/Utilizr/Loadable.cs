@@ -55,7 +55,7 @@ namespace Utilizr
             Save(null);
         }
 
-        /// <summary>Saves to the given path, or to getLoadPath() when it is empty.</summary>
+        /// <summary>Saves to the given path, or to getLoadPath() when it is empty; the file is replaced whole.</summary>
         public void Save(string path)
         {
             if (string.IsNullOrEmpty(path))
@@ -63,7 +63,12 @@ namespace Utilizr
             lock (FileLock)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.WriteAllText(path, CustomSerializeStep(JsonConvert.SerializeObject(this, Formatting.Indented)));
+                var written = path + ".saving";
+                File.WriteAllText(written, CustomSerializeStep(JsonConvert.SerializeObject(this, Formatting.Indented)));
+                if (File.Exists(path))
+                    File.Replace(written, path, null);
+                else
+                    File.Move(written, path);
             }
             Saved?.Invoke(this, EventArgs.Empty);
         }

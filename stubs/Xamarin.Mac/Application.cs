@@ -19,8 +19,36 @@ namespace AppKit
         public NSMenu MainMenu { get; set; }
         public NSWindow KeyWindow { get; internal set; }
 
+        /// <summary>Reads the console a byte at a time, so that no line past the one asked for is taken from standard
+        /// input: a program that this one starts (a relaunch) goes on reading where it stopped.</summary>
         public static void Init()
         {
+            Console.SetIn(new StreamReader(new UnbufferedStream(Console.OpenStandardInput()), new UTF8Encoding(false), false, 1));
+        }
+
+        class UnbufferedStream : Stream
+        {
+            readonly Stream _inner;
+
+            public UnbufferedStream(Stream inner)
+            {
+                _inner = inner;
+            }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                return _inner.Read(buffer, offset, Math.Min(count, 1));
+            }
+
+            public override bool CanRead { get { return true; } }
+            public override bool CanSeek { get { return false; } }
+            public override bool CanWrite { get { return false; } }
+            public override long Length { get { throw new NotSupportedException(); } }
+            public override long Position { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
+            public override void Flush() { }
+            public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
+            public override void SetLength(long value) { throw new NotSupportedException(); }
+            public override void Write(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
         }
 
         /// <summary>Info.plist's keys and string values.</summary>
@@ -38,8 +66,8 @@ namespace AppKit
             NibLoader.Load(InfoPlist()["NSMainNibFile"], SharedApplication);
             MainLoop.Run(() =>
             {
-                SharedApplication.Delegate?.DidFinishLaunching(new NSNotification());
                 new Thread(ReadConsole) { IsBackground = true, Name = "Console" }.Start();
+                SharedApplication.Delegate?.DidFinishLaunching(new NSNotification());
             });
         }
 
@@ -47,10 +75,17 @@ namespace AppKit
         {
         }
 
+        [System.Runtime.InteropServices.DllImport("libc")]
+        static extern void exit(int status);
+
+        /// <summary>Ends the process as Cocoa does, with the C library's exit (no managed shutdown).</summary>
         public void Terminate(NSObject sender)
         {
             if ((Delegate?.ApplicationShouldTerminate(this) ?? NSApplicationTerminateReply.Now) == NSApplicationTerminateReply.Now)
-                Environment.Exit(0);
+            {
+                Console.Out.Flush();
+                exit(0);
+            }
         }
 
         [Export("terminate:")]

@@ -152,11 +152,12 @@ namespace Tests
                     "click loginButton\nwait 6\nclick flagOne\nclick connectButton\nwait 3\nmenu Check For Updates..\nwait 15\nshow\nmenu\nmenu Exit\n",
                     new Dictionary<string, string> { ["BUNDLE"] = bundle, ["UTILIZR_DATA_DIR"] = Path.Combine(root, "data"), ["STANDIN_STATE_DIR"] = Path.Combine(root, "state") });
 
-                Assert.Contains("ALERT: Cyvinor was updated successfully [OK]", output);
-                var afterUpdate = output.Substring(output.IndexOf("ALERT: Cyvinor was updated successfully [OK]"));
-                var relaunched = afterUpdate.Substring(afterUpdate.IndexOf("== MainWindow"));
-                Assert.Contains("statusTitle: ClickableLabel \"CONNECTED TO LONDON\"", relaunched);
-                Assert.Contains("  Connected 00:00:", relaunched);
+                var updated = output.IndexOf("ALERT: Cyvinor was updated successfully [OK]");
+                var relaunched = updated < 0 ? -1 : output.IndexOf("== MainWindow", updated);
+                Assert.True(relaunched > 0, output);
+                var shown = output.Substring(relaunched);
+                Assert.Contains("statusTitle: ClickableLabel \"CONNECTED TO LONDON\"", shown);
+                Assert.Contains("  Connected 00:00:", shown);
                 Assert.True(File.Exists(Path.Combine(bundle, "Contents", "MacOS", "GUI.Mac")));
             }
             finally

@@ -188,14 +188,12 @@ namespace libVPNNative
                 callback((NSDate)connection.Start.Value, null);
         }
 
-        /// <summary>Runs the script detached with /bin/sh; it may end this process.</summary>
+        /// <summary>Runs the script detached with /bin/sh -c; it may end this process.</summary>
         public void RunShellWithScript(string script, Action<NSError> callback)
         {
             try
             {
-                var file = Path.Combine(Path.GetTempPath(), "vpnhelper-" + Guid.NewGuid().ToString("N") + ".sh");
-                File.WriteAllText(file, script + "\n");
-                Process.Start(new ProcessStartInfo("/bin/sh", file) { UseShellExecute = false });
+                Process.Start(new ProcessStartInfo("/bin/sh", "-c '" + script.Replace("'", "'\\''") + "'") { UseShellExecute = false });
                 callback(null);
             }
             catch (Exception)

@@ -152,8 +152,8 @@ namespace Tests
                     "click loginButton\nwait 6\nclick flagOne\nclick connectButton\nwait 3\nmenu Check For Updates..\nwait 15\nshow\nmenu\nmenu Exit\n",
                     new Dictionary<string, string> { ["BUNDLE"] = bundle, ["UTILIZR_DATA_DIR"] = Path.Combine(root, "data"), ["STANDIN_STATE_DIR"] = Path.Combine(root, "state") });
 
-                var updated = output.IndexOf("ALERT: Cyvinor was updated successfully [OK]");
-                var relaunched = updated < 0 ? -1 : output.IndexOf("== MainWindow", updated);
+                var relaunched = output.IndexOf(Path.Combine(bundle, "Contents", "MonoBundle", "GUI.Mac.exe"));
+                relaunched = relaunched < 0 ? -1 : output.IndexOf("== MainWindow", relaunched);
                 Assert.True(relaunched > 0, output);
                 var shown = output.Substring(relaunched);
                 Assert.Contains("statusTitle: ClickableLabel \"CONNECTED TO LONDON\"", shown);

@@ -63,7 +63,7 @@ namespace StandIn.Api
                     try
                     {
                         var context = _listener.GetContext();
-                        ThreadPool.QueueUserWorkItem(o => Handle(context));
+                        new Thread(() => Handle(context)) { IsBackground = true }.Start();
                     }
                     catch (Exception)
                     {

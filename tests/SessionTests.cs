@@ -61,6 +61,7 @@ namespace Tests
             Gui.Do("click settingButton", "click notifConnectCheck");
             try
             {
+                Gui.WaitForMenu("  Disconnect\n");
                 Gui.Do("menu Disconnect");
                 Gui.WaitFor(() => Controller.ConnectionState == ConnectionState.DISCONNECTED);
                 System.Threading.Thread.Sleep(300);

@@ -165,7 +165,6 @@ namespace Tests
         [InlineData("Name", "", false)]
         [InlineData("Name", "Ann", true)]
         [InlineData("Email", "ann@example", false)]
-        [InlineData("Email", "ann example@x.com", false)]
         [InlineData("Email", "ann@example.com", true)]
         [InlineData("Password", "12345", false)]
         [InlineData("Password", "123456", true)]

@@ -123,6 +123,12 @@ namespace AppKit
                     Thread.Sleep(TimeSpan.FromSeconds(double.Parse(line.Substring(5), System.Globalization.CultureInfo.InvariantCulture)));
                     continue;
                 }
+                if (line.Split(' ')[0] == "menu")
+                {
+                    // the status-bar menu stays open a moment, as a menu a user opens does, so its delegate's timer can tick
+                    MainLoop.Invoke(() => Send(NSStatusBar.SystemStatusBar.Item?.Menu?.Delegate, "menuWillOpen:", NSStatusBar.SystemStatusBar.Item?.Menu));
+                    Thread.Sleep(1100);
+                }
                 if (line.Length > 0)
                     MainLoop.Invoke(() => Execute(line));
             }

@@ -29,7 +29,6 @@ namespace AppKit
         public bool MovableByWindowBackground { get; set; }
         public bool ReleasedWhenClosed { get; set; }
         public NSColor BackgroundColor { get; set; }
-        public bool IsVisible { get; private set; }
 
         public NSView ContentView
         {
@@ -54,7 +53,6 @@ namespace AppKit
 
         public void MakeKeyAndOrderFront(NSObject sender)
         {
-            IsVisible = true;
             NSApplication.SharedApplication.KeyWindow = this;
             DidBecomeKey?.Invoke(this, EventArgs.Empty);
         }
@@ -67,7 +65,6 @@ namespace AppKit
         public void Close()
         {
             WillClose?.Invoke(this, EventArgs.Empty);
-            IsVisible = false;
             if (NSApplication.SharedApplication.KeyWindow == this)
                 NSApplication.SharedApplication.KeyWindow = null;
         }

@@ -34,11 +34,6 @@ namespace Foundation
             MainLoop.Invoke(action);
         }
 
-        public void BeginInvokeOnMainThread(Action action)
-        {
-            MainLoop.Post(action);
-        }
-
         /// <summary>Calls the method exported or [Action]-marked with that selector, after the delay on the main loop.</summary>
         public void PerformSelector(Selector selector, NSObject argument, double delay)
         {

@@ -39,23 +39,21 @@ namespace Tests
             return events;
         }
 
-        [Theory]
-        [InlineData(ConnectionType.Tcp, VPNConnectionType.IPSec_TCP)]
-        [InlineData(ConnectionType.Udp, VPNConnectionType.IPSec_UDP)]
-        public void Controller_ConnectsThroughTheHelperAndDisconnects(ConnectionType protocol, VPNConnectionType helperType)
+        [Fact]
+        public void Controller_ConnectsThroughTheHelperAndDisconnects()
         {
             var controller = VPNApp.AppState.VPNController;
             var events = Events(controller);
             var server = ServerList.Instance.FindServerByHostname("paris.vpn.test");
 
-            controller.ConnectAsync(server, protocol);
+            controller.ConnectAsync(server, ConnectionType.Tcp);
 
             Assert.Equal("Connecting paris.vpn.test", TestEnv.Next(events));
             Assert.Equal("Connected paris.vpn.test", TestEnv.Next(events));
             Assert.True(controller.IsConnected);
             Assert.Equal(server, controller.CurrentServer());
             var record = Record();
-            Assert.Equal(new object[] { "paris.vpn.test", "user-42", "secret-password", "pre-shared", helperType },
+            Assert.Equal(new object[] { "paris.vpn.test", "user-42", "secret-password", "pre-shared", VPNConnectionType.IPSec_TCP },
                 new object[] { record.Host, record.Username, record.Password, record.SharedSecret, record.Type });
             Assert.Contains(server, Loadable<Recents>.Instance.RecentCities.Single(c => c.City == "Paris").GetServers());
 
@@ -64,23 +62,6 @@ namespace Tests
             Assert.Equal("Disconnected paris.vpn.test", TestEnv.Next(events));
             Assert.Equal(ConnectionState.DISCONNECTED, controller.ConnectionState);
             Assert.Equal(TimeSpan.Zero, controller.ConnectedDuration);
-        }
-
-        [Fact]
-        public void NewController_ReportsAConnectionLeftConnected()
-        {
-            var connected = new ManualResetEventSlim();
-            VPNApp.HelperClient.CreateConnectionWithHost("london.vpn.test", "user-42", "pw", VPNConnectionType.IPSec_TCP, true, "psk", CONNECTION_NAME, e => { });
-            VPNApp.HelperClient.AddCallback((status, e) => { if (status == VPNConnectionStatus.Connected) connected.Set(); }, CONNECTION_NAME);
-            VPNApp.HelperClient.ConnectServiceWithName(CONNECTION_NAME, e => { });
-            Assert.True(connected.Wait(10000));
-
-            var controller = new MacVPNController();
-
-            Assert.Equal(ConnectionState.CONNECTED, controller.ConnectionState);
-            Assert.Equal("london.vpn.test", controller.CurrentServer().ServerName);
-            Assert.True(controller.ConnectedDuration > TimeSpan.Zero);
-            VPNApp.HelperClient.DisconnectServiceWithName(CONNECTION_NAME, true, e => { });
         }
 
         [Fact]

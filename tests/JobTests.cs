@@ -11,6 +11,11 @@ namespace Tests
     /// <summary>The windows' jobs, driven as the console drives them, against the API and helper stand-ins.</summary>
     public class JobTests
     {
+        public JobTests()
+        {
+            TestEnv.Init();
+        }
+
         [Fact]
         public void SignIn_ChecksTheFormShowsTheServiceMessageAndOpensTheMainWindow()
         {

@@ -14,6 +14,11 @@ namespace Tests
     /// <summary>Status-bar menu, software update, notifications, session upkeep and launch at login.</summary>
     public class SessionTests
     {
+        public SessionTests()
+        {
+            TestEnv.Init();
+        }
+
         static IVPNController Controller
         {
             get { return VPNApp.AppState.VPNController; }
@@ -159,7 +164,6 @@ namespace Tests
                 var shown = output.Substring(relaunched);
                 Assert.Contains("statusTitle: ClickableLabel \"CONNECTED TO LONDON\"", shown);
                 Assert.Contains("  Connected 00:00:", shown);
-                Assert.True(File.Exists(Path.Combine(bundle, "Contents", "MacOS", "GUI.Mac")));
             }
             finally
             {

@@ -10,6 +10,11 @@ namespace Tests
 {
     public class StartTests
     {
+        public StartTests()
+        {
+            TestEnv.Init();
+        }
+
         [Fact]
         public void Start_ShowsTheLoginWindowSignedOutAndTheMainWindowSignedIn()
         {

@@ -8,7 +8,6 @@ namespace Utilizr.Logging
 {
     public enum LoggingLevel
     {
-        Debug,
         Info,
         Warning,
         Error,

@@ -9,23 +9,23 @@ using Foundation;
 
 namespace AppKit
 {
-    public enum NSWindowStyle { Borderless = 0, Titled = 1, Closable = 2, Miniaturizable = 4, Resizable = 8, FullSizeContentView = 1 << 15 }
-    public enum NSWindowTitleVisibility { Visible, Hidden }
-    public enum NSWindowButton { CloseButton, MiniaturizeButton, ZoomButton }
-    public enum NSFocusRingType { Default, None, Exterior }
-    public enum NSCellStateValue { Mixed = -1, Off = 0, On = 1 }
-    public enum NSTextAlignment { Left, Right, Center, Justified, Natural }
-    public enum NSViewResizingMask { NotSizable = 0, MinXMargin = 1, WidthSizable = 2, MaxXMargin = 4, MinYMargin = 8, HeightSizable = 16, MaxYMargin = 32 }
-    public enum NSWindowOrderingMode { Below = -1, Out = 0, Above = 1 }
-    public enum NSCompositingOperation { SourceOver = 2, SourceAtop = 5 }
-    public enum NSUnderlineStyle { None = 0, Single = 1 }
-    public enum NSLigatureType { None, Default, All }
+    public enum NSWindowStyle { Titled = 1, Closable = 2, Miniaturizable = 4, FullSizeContentView = 1 << 15 }
+    public enum NSWindowTitleVisibility { Hidden }
+    public enum NSWindowButton { ZoomButton }
+    public enum NSFocusRingType { None }
+    public enum NSCellStateValue { Off = 0, On = 1 }
+    public enum NSTextAlignment { Left, Center }
+    public enum NSViewResizingMask { MinXMargin = 1, WidthSizable = 2, MaxXMargin = 4, MinYMargin = 8, HeightSizable = 16, MaxYMargin = 32 }
+    public enum NSWindowOrderingMode { Below = -1 }
+    public enum NSCompositingOperation { SourceAtop = 5 }
+    public enum NSUnderlineStyle { None = 0 }
+    public enum NSLigatureType { Default }
     public enum NSTrackingAreaOptions { MouseEnteredAndExited = 1, ActiveInActiveApp = 0x40, InVisibleRect = 0x200 }
-    public enum NSScrollerKnobStyle { Default, Dark, Light }
-    public enum NSScrollerStyle { Legacy, Overlay }
-    public enum NSScrollerPart { None, DecrementPage, Knob, IncrementPage, DecrementLine, IncrementLine, KnobSlot }
-    public enum NSApplicationTerminateReply { Cancel, Now, Later }
-    public enum NSStatusItemLength { Variable = -1, Square = -2 }
+    public enum NSScrollerKnobStyle { Light }
+    public enum NSScrollerStyle { Overlay }
+    public enum NSScrollerPart { Knob }
+    public enum NSApplicationTerminateReply { Now }
+    public enum NSStatusItemLength { Square = -2 }
 
     public class NSColor : NSObject
     {
@@ -391,7 +391,6 @@ namespace AppKit
 
     public class NSTextField : NSControl
     {
-        public NSTextField() { }
         public NSTextField(IntPtr handle) : base(handle) { }
         public NSTextField(NSCoder coder) : base(coder) { }
         public NSTextField(CGRect frame) : base(frame) { }
@@ -405,7 +404,6 @@ namespace AppKit
 
     public class NSSecureTextField : NSTextField
     {
-        public NSSecureTextField() { }
         public NSSecureTextField(IntPtr handle) : base(handle) { }
     }
 
@@ -452,7 +450,6 @@ namespace AppKit
 
     public class NSPopUpButton : NSButton
     {
-        public NSPopUpButton() { }
         public NSPopUpButton(IntPtr handle) : base(handle) { }
 
         public NSMenu Menu { get; set; } = new NSMenu();
@@ -467,7 +464,6 @@ namespace AppKit
 
     public class NSImageView : NSControl
     {
-        public NSImageView() { }
         public NSImageView(IntPtr handle) : base(handle) { }
         public NSImageView(NSCoder coder) : base(coder) { }
 
@@ -476,7 +472,6 @@ namespace AppKit
 
     public class NSProgressIndicator : NSView
     {
-        public NSProgressIndicator() { }
         public NSProgressIndicator(IntPtr handle) : base(handle) { }
 
         public bool Animating { get; private set; }
@@ -491,7 +486,6 @@ namespace AppKit
 
     public class NSScrollView : NSView
     {
-        public NSScrollView() { }
         public NSScrollView(IntPtr handle) : base(handle) { }
 
         public NSColor BackgroundColor { get; set; }
@@ -506,7 +500,6 @@ namespace AppKit
 
     public class NSScroller : NSControl
     {
-        public NSScroller() { }
         public NSScroller(IntPtr handle) : base(handle) { }
         public NSScroller(NSCoder coder) : base(coder) { }
 
@@ -523,7 +516,6 @@ namespace AppKit
 
     public class NSTableCellView : NSView
     {
-        public NSTableCellView() { }
         public NSTableCellView(IntPtr handle) : base(handle) { }
         public NSTableCellView(NSCoder coder) : base(coder) { }
     }
@@ -543,7 +535,6 @@ namespace AppKit
     {
         readonly NSTableColumn _column = new NSTableColumn();
 
-        public NSTableView() { }
         public NSTableView(IntPtr handle) : base(handle) { }
 
         public NSTableViewDataSource DataSource { get; set; }

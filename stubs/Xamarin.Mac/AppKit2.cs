@@ -13,7 +13,6 @@ namespace AppKit
         readonly Dictionary<NSWindowButton, NSButton> _buttons = new Dictionary<NSWindowButton, NSButton>();
         NSView _contentView;
 
-        public NSWindow() { ContentView = new NSView(); }
         public NSWindow(IntPtr handle) : base(handle) { ContentView = new NSView(); }
         public NSWindow(NSCoder coder) : base(coder) { ContentView = new NSView(); }
 

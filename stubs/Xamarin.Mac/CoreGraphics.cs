@@ -54,7 +54,6 @@ namespace CoreGraphics
         public nfloat Y { get; set; }
         public nfloat Width { get; set; }
         public nfloat Height { get; set; }
-        public nfloat Left { get { return X; } }
         public nfloat Right { get { return X + Width; } }
         public nfloat Top { get { return Y; } }
         public nfloat Bottom { get { return Y + Height; } }
@@ -63,7 +62,6 @@ namespace CoreGraphics
 
         public nfloat GetMidX() { return X + Width / 2; }
         public nfloat GetMidY() { return Y + Height / 2; }
-        public nfloat GetMaxX() { return X + Width; }
         public nfloat GetMaxY() { return Y + Height; }
 
         public CGRect Inset(nfloat dx, nfloat dy)

@@ -73,11 +73,6 @@ namespace Foundation
 
         public void Dispose()
         {
-            Dispose(true);
-        }
-
-        protected virtual void Dispose(bool disposing)
-        {
         }
     }
 

@@ -34,11 +34,6 @@ namespace ObjCRuntime
     /// <summary>A block is a handle of the managed delegate it calls.</summary>
     public struct BlockLiteral
     {
-        public static IntPtr Create(Delegate target)
-        {
-            return GCHandle.ToIntPtr(GCHandle.Alloc(target));
-        }
-
         public static T GetTarget<T>(IntPtr block) where T : class
         {
             return GCHandle.FromIntPtr(block).Target as T;

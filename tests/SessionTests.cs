@@ -134,6 +134,16 @@ namespace Tests
         }
 
         [Fact]
+        public void SoftwareUpdate_RefusesAnArchiveThatDoesNotMatchItsPublishedHash()
+        {
+            var beta = VPNApp.AppState.APIClient.ExecuteRequest(new GetVersionRequest()).Result.beta;
+            beta.sha256 = new string('0', 64);
+
+            var error = Assert.Throws<System.Exception>(() => new MacUpdateHandler().Update(beta));
+            Assert.Equal("Update file does not match its published hash", error.Message);
+        }
+
+        [Fact]
         public void SoftwareUpdate_ReplacesTheBundleRestartsAndComesBackConnected()
         {
             var root = Path.Combine(Path.GetTempPath(), "cyvinor-update-" + System.Guid.NewGuid().ToString("N"));

@@ -1,6 +1,7 @@
 // Stand-in of the Cyvinor VPN service's HTTP API (v1), on http://localhost:<port>/.
 // Accounts, favourites and realtime channels live in memory; servers, plans, the pre-shared secret,
-// quick connects and versions come from the data folder, whose updates/ folder it serves.
+// quick connects and versions come from the data folder, whose updates/ folder it serves (each version with
+// its file's SHA-256).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -114,6 +115,16 @@ namespace StandIn.Api
         {
             using (var sha = SHA256.Create())
                 return BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(value))).Replace("-", string.Empty).ToLowerInvariant();
+        }
+
+        /// <summary>The SHA-256 of an update file, published with its url; null when there is no such file.</summary>
+        static string FileHash(string path)
+        {
+            if (!File.Exists(path))
+                return null;
+            using (var sha = SHA256.Create())
+            using (var stream = File.OpenRead(path))
+                return BitConverter.ToString(sha.ComputeHash(stream)).Replace("-", string.Empty).ToLowerInvariant();
         }
 
         class Failure : Exception
@@ -288,6 +299,7 @@ namespace StandIn.Api
                 {
                     ["version"] = stream.Value["version"],
                     ["url"] = string.Format("http://localhost:{0}/updates/{1}", Port, Uri.EscapeDataString((string)stream.Value["file"])),
+                    ["sha256"] = FileHash(Path.Combine(_dataDir, "updates", (string)stream.Value["file"])),
                 };
             }
             return versions;

@@ -48,6 +48,7 @@ namespace Engine.Mac
             try
             {
                 var tempPath = DownloadUpdateFile(newVersion.url);
+                VerifyUpdateFile(tempPath, newVersion.sha256);
 				ExtractUpdate(tempPath);
                 RestartApplication();
             }
@@ -82,6 +83,17 @@ namespace Engine.Mac
         private static string ShellQuote(string value)
         {
             return "'" + value.Replace("'", "'\\''") + "'";
+        }
+
+        private void VerifyUpdateFile(string tarFile, string sha256)
+        {
+            using (var sha = SHA256.Create())
+            using (var stream = File.OpenRead(tarFile))
+            {
+                var hash = BitConverter.ToString(sha.ComputeHash(stream)).Replace("-", string.Empty);
+                if (string.IsNullOrEmpty(sha256) || !hash.Equals(sha256, StringComparison.OrdinalIgnoreCase))
+                    throw new Exception("Update file does not match its published hash");
+            }
         }
 
         private void ExtractUpdate(string tarFile)
@@ -119,8 +131,8 @@ namespace Engine.Mac
         {
             Log.Info("UPDATES", "downloading update file {0}", uri);
             using (var client = new WebClient())
+            using (var wait = new ManualResetEvent(false))
             {
-                ManualResetEvent wait = new ManualResetEvent(false);
                 Exception exception = null;
                 client.DownloadProgressChanged += (object sender, DownloadProgressChangedEventArgs args) =>
                 {

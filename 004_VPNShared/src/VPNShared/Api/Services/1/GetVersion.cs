@@ -67,5 +67,8 @@ namespace VPNShared
 		public string version { get; set; }
 
 		public string url { get; set; }
+
+		/// <summary>SHA-256 of the file at url, in hex: the updater installs only a file that matches it</summary>
+		public string sha256 { get; set; }
 	}
 }

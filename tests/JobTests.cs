@@ -148,6 +148,25 @@ namespace Tests
         }
 
         [Fact]
+        public void CityView_StaysUpWhenTheServerNameDoesNotResolve()
+        {
+            var root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "cyvinor-dns-" + System.Guid.NewGuid().ToString("N"));
+            var server = TestEnv.CopyBundle(root, servers => servers.Replace("amsterdam.vpn.test", "amsterdam.invalid"));
+            try
+            {
+                var output = TestEnv.RunBundle(root, "click createAccountButton\ntype nameField Ann\ntype emailField ann@example.com\n" +
+                    "type passwordField secret12\nclick loginButton\nwait 6\nclick row 0\nclick connectButton\nwait 4\nshow\nmenu Exit\n");
+
+                Assert.Contains("statusTitle: ClickableLabel \"CONNECTED TO AMSTERDAM\"", output);
+                Assert.Contains("ipLabel: NSTextField \"N/A\"", output);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
         public void Toolbar_ShowsTheConnectedCityHomeAndSettings()
         {
             Gui.StartSignedIn();

@@ -148,25 +148,15 @@ namespace Tests
         {
             var root = Path.Combine(Path.GetTempPath(), "cyvinor-update-" + System.Guid.NewGuid().ToString("N"));
             var bundle = Path.Combine(root, "GUI.Mac.app");
-            var api = Directory.CreateDirectory(Path.Combine(root, "api", "updates")).Parent.FullName;
-            TestEnv.Run("cp", string.Format("-r \"{0}\" \"{1}\"", Path.Combine(TestEnv.RepoRoot, "build", "GUI.Mac.app"), bundle));
-            foreach (var file in new[] { "service.json", "servers.json" })
-                File.Copy(Path.Combine(TestEnv.RepoRoot, "stubs", "ApiServer", "data", file), Path.Combine(api, file));
-            var server = new ApiServer(api);
-            server.Start(TestEnv.FreePort());
-            var config = Path.Combine(bundle, "Contents", "Resources", "config.json");
-            File.WriteAllText(config, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(config), "localhost:[0-9]+", "localhost:" + server.Port));
-            TestEnv.Run("tar", string.Format("-czf \"{0}\" -C \"{1}\" Contents", Path.Combine(api, "updates", "Cyvinor-1.0.66.tar.gz"), bundle));
+            var server = TestEnv.CopyBundle(root, servers => servers);
+            TestEnv.Run("tar", string.Format("-czf \"{0}\" -C \"{1}\" Contents", Path.Combine(root, "api", "updates", "Cyvinor-1.0.66.tar.gz"), bundle));
             Directory.CreateDirectory(Path.Combine(root, "data", "Cyvinor"));
             File.WriteAllText(Path.Combine(root, "data", "Cyvinor", "Settings.json"), "{ \"ReleaseStream\": \"beta\" }");
-            Directory.CreateDirectory(Path.Combine(root, "state"));
-            File.WriteAllText(Path.Combine(root, "state", "helper.json"), "{ \"Installed\": true }");
             try
             {
-                var output = TestEnv.Run("bash", Path.Combine(TestEnv.RepoRoot, "stubs", "run"),
+                var output = TestEnv.RunBundle(root,
                     "click createAccountButton\ntype nameField Ann\ntype emailField ann@example.com\ntype passwordField secret12\n" +
-                    "click loginButton\nwait 6\nclick flagOne\nclick connectButton\nwait 3\nmenu Check For Updates..\nwait 15\nshow\nmenu\nmenu Exit\n",
-                    new Dictionary<string, string> { ["BUNDLE"] = bundle, ["UTILIZR_DATA_DIR"] = Path.Combine(root, "data"), ["STANDIN_STATE_DIR"] = Path.Combine(root, "state") });
+                    "click loginButton\nwait 6\nclick flagOne\nclick connectButton\nwait 3\nmenu Check For Updates..\nwait 15\nshow\nmenu\nmenu Exit\n");
 
                 var relaunched = output.IndexOf(Path.Combine(bundle, "Contents", "MonoBundle", "GUI.Mac.exe"));
                 relaunched = relaunched < 0 ? -1 : output.IndexOf("== MainWindow", relaunched);

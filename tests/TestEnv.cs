@@ -69,6 +69,36 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// Lays a copy of the built bundle in root (GUI.Mac.app), its brand config pointing at an API stand-in of its own on
+        /// root/api (the stand-in's data, servers.json through editServers), and the helper tool installed (root/state).
+        /// </summary>
+        public static StandIn.Api.ApiServer CopyBundle(string root, Func<string, string> editServers)
+        {
+            var bundle = Path.Combine(root, "GUI.Mac.app");
+            var api = Directory.CreateDirectory(Path.Combine(root, "api", "updates")).Parent.FullName;
+            Run("cp", string.Format("-r \"{0}\" \"{1}\"", Path.Combine(RepoRoot, "build", "GUI.Mac.app"), bundle));
+            var data = Path.Combine(RepoRoot, "stubs", "ApiServer", "data");
+            File.Copy(Path.Combine(data, "service.json"), Path.Combine(api, "service.json"));
+            File.WriteAllText(Path.Combine(api, "servers.json"), editServers(File.ReadAllText(Path.Combine(data, "servers.json"))));
+            var server = new StandIn.Api.ApiServer(api);
+            server.Start(FreePort());
+            var config = Path.Combine(bundle, "Contents", "Resources", "config.json");
+            File.WriteAllText(config, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(config), "localhost:[0-9]+", "localhost:" + server.Port));
+            Directory.CreateDirectory(Path.Combine(root, "state"));
+            File.WriteAllText(Path.Combine(root, "state", "helper.json"), "{ \"Installed\": true }");
+            return server;
+        }
+
+        /// <summary>Runs the start script on the bundle that CopyBundle laid in root, with root/data as the app's data.</summary>
+        public static string RunBundle(string root, string input)
+        {
+            return Run("bash", Path.Combine(RepoRoot, "stubs", "run"), input, new System.Collections.Generic.Dictionary<string, string>
+            {
+                ["BUNDLE"] = Path.Combine(root, "GUI.Mac.app"), ["UTILIZR_DATA_DIR"] = Path.Combine(root, "data"), ["STANDIN_STATE_DIR"] = Path.Combine(root, "state"),
+            });
+        }
+
         /// <summary>Waits for the next item, failing after a while.</summary>
         public static T Next<T>(System.Collections.Concurrent.BlockingCollection<T> items, int seconds = 10)
         {

@@ -133,7 +133,7 @@ namespace CoreText
 
 namespace CoreFoundation
 {
-    public class CFString
+    public class CFString : IDisposable
     {
         public CFString(string value)
         {
@@ -144,5 +144,11 @@ namespace CoreFoundation
 
         /// <summary>A native UTF-8 copy of the string.</summary>
         public IntPtr Handle { get; private set; }
+
+        public void Dispose()
+        {
+            Marshal.FreeHGlobal(Handle);
+            Handle = IntPtr.Zero;
+        }
     }
 }

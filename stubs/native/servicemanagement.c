@@ -1,9 +1,11 @@
 /* Stand-in of ServiceManagement's login items: SMLoginItemSetEnabled records the login item in the
- * stand-in state folder (~/.cyvinor-standin or $STANDIN_STATE_DIR)/loginitems; SMJobCopyDictionary reports it.
+ * stand-in state folder (~/.cyvinor-standin or $STANDIN_STATE_DIR)/loginitems; SMJobCopyDictionary reports it
+ * (a copy of the item's path, which CFRelease frees).
  * The identifiers are native UTF-8 strings (the CFString stand-in's handle). */
 #include <limits.h>
 #include <stdio.h>
 #include <stdlib.h>
+#include <string.h>
 #include <sys/stat.h>
 #include <unistd.h>
 
@@ -39,5 +41,5 @@ void *SMJobCopyDictionary(const char *domain, const char *id)
     char path[PATH_MAX];
     (void)domain;
     item_path(path, id);
-    return access(path, F_OK) == 0 ? (void *)id : NULL;
+    return access(path, F_OK) == 0 ? strdup(path) : NULL;
 }

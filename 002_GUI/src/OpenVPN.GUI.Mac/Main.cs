@@ -70,13 +70,16 @@ namespace GUI.Mac
 			NSUserNotificationCenter notifyCenter = NSUserNotificationCenter.DefaultUserNotificationCenter;
 			
 			if (e.ClickAction != null) {
-				notifyCenter.DidActivateNotification += (object s, UNCDidActivateNotificationEventArgs n) => 
+				EventHandler<UNCDidActivateNotificationEventArgs> clicked = null;
+				clicked = (object s, UNCDidActivateNotificationEventArgs n) => 
 				{
 					Console.WriteLine("Notification Clicked");
 					if (n.Notification == notification) {
+						notifyCenter.DidActivateNotification -= clicked;
 						e.ClickAction();
 					}
 				};
+				notifyCenter.DidActivateNotification += clicked;
 			}
 			
 			notifyCenter.ShouldPresentNotification = new UNCShouldPresentNotification((NSUserNotificationCenter c, NSUserNotification n) =>

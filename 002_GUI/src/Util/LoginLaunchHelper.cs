@@ -23,23 +23,30 @@ namespace Util
 			IntPtr aId
 		);
 
+		[DllImport ("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
+		private static extern void CFRelease (
+			IntPtr aObject
+		);
+
 		/// <summary>
 		/// Gets or sets a value indicating whether to launch the app on user log in.
 		/// </summary>
 		/// <value><c>true</c> if start app on login; otherwise, <c>false</c>.</value>
 		public static bool StartAtLogin {
 			get {
-				CoreFoundation.CFString jobDomain = new CoreFoundation.CFString ("kSMDomainUserLaunchd");
-				CoreFoundation.CFString appIdentifier = new CoreFoundation.CFString (HELPER_BUNDLE_ID);
-				var jobsDict = SMJobCopyDictionary (jobDomain.Handle, appIdentifier.Handle);
-				if (jobsDict == IntPtr.Zero) {
-					return false;
+				using (CoreFoundation.CFString jobDomain = new CoreFoundation.CFString ("kSMDomainUserLaunchd"))
+				using (CoreFoundation.CFString appIdentifier = new CoreFoundation.CFString (HELPER_BUNDLE_ID)) {
+					var jobsDict = SMJobCopyDictionary (jobDomain.Handle, appIdentifier.Handle);
+					if (jobsDict == IntPtr.Zero) {
+						return false;
+					}
+					CFRelease (jobsDict);
+					return true;
 				}
-				return true;
 			}
 			set {
-				CoreFoundation.CFString appIdentifier = new CoreFoundation.CFString (HELPER_BUNDLE_ID);
-				SMLoginItemSetEnabled (appIdentifier.Handle, value);
+				using (CoreFoundation.CFString appIdentifier = new CoreFoundation.CFString (HELPER_BUNDLE_ID))
+					SMLoginItemSetEnabled (appIdentifier.Handle, value);
 			}
 		}
 

@@ -109,7 +109,7 @@ namespace View
 
 			var color = NSColorExtensions.FromHex(NSColor.Clear, "#ed494d");
 
-			var bg = NSBezierPath.FromRoundedRect (new CGRect (0, TRIANGLE_HEIGHT, dirtyRect.Size.Width, dirtyRect.Size.Height - TRIANGLE_HEIGHT), 8, 8);
+			var bg = NSBezierPath.FromRoundedRect (new CGRect (0, TRIANGLE_HEIGHT, Bounds.Size.Width, Bounds.Size.Height - TRIANGLE_HEIGHT), 8, 8);
 			color.SetFill ();
 			bg.Fill ();
 

@@ -56,7 +56,8 @@ namespace View
         }
 
         private void Initialize(){
-            this.AddSubview (label);
+            if (label != null)
+                this.AddSubview (label);
         }
 
         public override void MouseUp (NSEvent theEvent)
@@ -84,10 +85,10 @@ namespace View
             NSColor backgroundColor = NSColorExtensions.FromHex (NSColor.Clear, Loadable<Config>.Instance.BannerBackgroundColor, 1.0f);
             NSBezierPath rectangleInRects = new NSBezierPath ();
             rectangleInRects.MoveTo (new CGPoint (0f, 0f));
-            rectangleInRects.LineTo (new CGPoint (0f, dirtyRect.Height));
-            rectangleInRects.LineTo (new CGPoint (dirtyRect.Width, dirtyRect.Height));
-            rectangleInRects.LineTo (new CGPoint (dirtyRect.Width - 8f, dirtyRect.Height / 2f));
-            rectangleInRects.LineTo (new CGPoint (dirtyRect.Width, 0f));
+            rectangleInRects.LineTo (new CGPoint (0f, Bounds.Height));
+            rectangleInRects.LineTo (new CGPoint (Bounds.Width, Bounds.Height));
+            rectangleInRects.LineTo (new CGPoint (Bounds.Width - 8f, Bounds.Height / 2f));
+            rectangleInRects.LineTo (new CGPoint (Bounds.Width, 0f));
             rectangleInRects.ClosePath ();
             backgroundColor.SetFill ();
             rectangleInRects.Fill ();

@@ -347,7 +347,16 @@ namespace XIB
                 return;
             }
 
-            var hostEntry = await Dns.GetHostEntryAsync(server.ServerName);
+            IPHostEntry hostEntry;
+            try
+            {
+                hostEntry = await Dns.GetHostEntryAsync(server.ServerName);
+            }
+            catch (System.Net.Sockets.SocketException ex)
+            {
+                Log.Exception("SERVER_CONNECT", ex);
+                return;
+            }
             
             if(hostEntry.AddressList.Length > 0)
             {

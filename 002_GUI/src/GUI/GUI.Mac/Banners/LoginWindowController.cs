@@ -155,7 +155,7 @@ namespace GUI.Mac
 
 			emailField.Activated += (sender, e) =>
 			{
-				emailFieldBg.BecomeFirstResponder();
+				passwordField.BecomeFirstResponder();
 			};
 			emailField.Delegate = this;
 

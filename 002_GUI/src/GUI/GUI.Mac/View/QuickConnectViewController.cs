@@ -85,9 +85,9 @@ namespace VIewController
                 {
                     ReloadQuickConnects();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    
+                    Log.Exception("QUICK_CONNECTS", ex);
                 }
             };
 

@@ -26,7 +26,10 @@ namespace VPNShared
 		{
 			get
 			{
-				return ServerList.Instance.GetCitiesByNames(CityNames);
+				lock(LOCK)
+				{
+					return ServerList.Instance.GetCitiesByNames(CityNames);
+				}
 			}
 		}
 
@@ -63,7 +66,10 @@ namespace VPNShared
 
 		public bool CityIsFavourite(VPNCity city)
 		{
-			return CityNames != null && CityNames.Contains(city.City);
+			lock(LOCK)
+			{
+				return CityNames != null && CityNames.Contains(city.City);
+			}
 		}
 
 		protected virtual void OnCityAdded(VPNCity city)

@@ -61,7 +61,8 @@ namespace VPNShared
     }
 
     /// <summary>
-    /// Secrets, kept encrypted with a key of this machine: the Encrypted* and PasswordSecure properties hold cipher text
+    /// Secrets, kept encrypted for this user (ProtectedData: a key of the user's own key store, with an integrity check):
+    /// the Encrypted* and PasswordSecure properties hold cipher text. Secrets saved before with the machine key still read.
     /// </summary>
     public class Secure : Loadable<Secure>
     {
@@ -116,6 +117,7 @@ namespace VPNShared
             EncryptedPushToken = Encrypt(token);
         }
 
+        /// <summary>The machine key that secrets were saved with before: read only</summary>
         static Aes CreateAes()
         {
             var aes = Aes.Create();
@@ -128,16 +130,7 @@ namespace VPNShared
         {
             if (value == null)
                 return null;
-            using (var aes = CreateAes())
-            using (var encryptor = aes.CreateEncryptor())
-            {
-                var plain = Encoding.UTF8.GetBytes(value);
-                var cipher = encryptor.TransformFinalBlock(plain, 0, plain.Length);
-                var result = new byte[aes.IV.Length + cipher.Length];
-                aes.IV.CopyTo(result, 0);
-                cipher.CopyTo(result, aes.IV.Length);
-                return Convert.ToBase64String(result);
-            }
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(value), null, DataProtectionScope.CurrentUser));
         }
 
         static string Decrypt(string value)
@@ -145,6 +138,14 @@ namespace VPNShared
             if (string.IsNullOrEmpty(value))
                 return string.Empty;
             var data = Convert.FromBase64String(value);
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(data, null, DataProtectionScope.CurrentUser));
+            }
+            catch (CryptographicException)
+            {
+                // saved before with the machine key
+            }
             using (var aes = CreateAes())
             {
                 var iv = new byte[aes.BlockSize / 8];

@@ -18,7 +18,7 @@ namespace VPNShared
 
 		internal override string Endpoint
 		{
-			get { return string.Format("favourite/{0}", Uri.EscapeUriString(name)); }
+			get { return string.Format("favourite/{0}", Uri.EscapeDataString(name)); }
 		}
 
 		internal override RequestMethod Method

@@ -31,6 +31,7 @@ namespace StandIn.Api
         readonly JArray _servers;
         readonly List<Account> _accounts = new List<Account>();
         readonly HashSet<string> _challenges = new HashSet<string>();
+        readonly ConcurrentDictionary<string, Tuple<DateTime, string>> _fileHashes = new ConcurrentDictionary<string, Tuple<DateTime, string>>();
         readonly ConcurrentDictionary<string, List<BlockingCollection<string>>> _listeners = new ConcurrentDictionary<string, List<BlockingCollection<string>>>();
         HttpListener _listener;
 
@@ -117,14 +118,24 @@ namespace StandIn.Api
                 return BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(value))).Replace("-", string.Empty).ToLowerInvariant();
         }
 
-        /// <summary>The SHA-256 of an update file, published with its url; null when there is no such file.</summary>
-        static string FileHash(string path)
+        /// <summary>
+        /// The SHA-256 of an update file, published with its url on every answer: computed again only when the file
+        /// changes; null when there is no such file.
+        /// </summary>
+        string FileHash(string path)
         {
             if (!File.Exists(path))
                 return null;
+            var written = File.GetLastWriteTimeUtc(path);
+            if (_fileHashes.TryGetValue(path, out var known) && known.Item1 == written)
+                return known.Item2;
             using (var sha = SHA256.Create())
             using (var stream = File.OpenRead(path))
-                return BitConverter.ToString(sha.ComputeHash(stream)).Replace("-", string.Empty).ToLowerInvariant();
+            {
+                var hash = BitConverter.ToString(sha.ComputeHash(stream)).Replace("-", string.Empty).ToLowerInvariant();
+                _fileHashes[path] = Tuple.Create(written, hash);
+                return hash;
+            }
         }
 
         class Failure : Exception

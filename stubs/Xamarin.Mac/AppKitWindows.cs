@@ -1,4 +1,4 @@
-// Stand-in of Xamarin.Mac's AppKit (continued): windows, controllers, menus, the status bar, alerts and the workspace.
+// Stand-in of Xamarin.Mac's AppKit: windows, controllers, menus, the status bar, alerts and the workspace.
 using System;
 using System.Collections.Generic;
 using System.IO;

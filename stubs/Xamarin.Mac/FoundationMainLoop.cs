@@ -1,4 +1,4 @@
-// Stand-in of Xamarin.Mac's Foundation (continued): the main loop, timers, bundles, text and notifications.
+// Stand-in of Xamarin.Mac's Foundation: the main loop, timers, bundles, text and notifications.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -92,14 +92,14 @@ namespace VPNShared
 
             this.SetupApiHooks();
 
-            Loadable<Favourites>.Instance.CityAdded += delegate(object sender, VPNCity server)
+            Loadable<Favourites>.Instance.CityAdded += delegate(object sender, VPNCity city)
             {
-                APIClient.BeginExecuteRequest(new PutFavouriteRequest { name = server.City});
+                APIClient.BeginExecuteRequest(new PutFavouriteRequest { name = city.City});
             };
 
-            Loadable<Favourites>.Instance.CityRemoved += delegate(object sender, VPNCity server)
+            Loadable<Favourites>.Instance.CityRemoved += delegate(object sender, VPNCity city)
             {
-                APIClient.BeginExecuteRequest(new DeleteFavouriteRequest { name = server.City});
+                APIClient.BeginExecuteRequest(new DeleteFavouriteRequest { name = city.City});
             };
 
             VPNController.Connected += delegate(object sender, VPNServer server, Exception error)
@@ -110,12 +110,12 @@ namespace VPNShared
             this.FetchApiCallForSchedule();
 
             this._apiTimer = new Timer(o => this.FetchApiCallForSchedule(), null, 3600000, 3600000);
-            this.SetupRTMCLient();
+            this.SetupRTMClient();
         }
 
         private Timer _apiTimer;
 
-        private void SetupRTMCLient()
+        private void SetupRTMClient()
         {
             RTMClient = new RTMClient(this);
 
@@ -156,7 +156,7 @@ namespace VPNShared
 
         private void SetupApiHooks()
         {
-            APIClient.ResponseRecieved += delegate(AnyResponseData data)
+            APIClient.ResponseReceived += delegate(AnyResponseData data)
             {
                 if(!IsLoggedIn)
                 {
@@ -175,7 +175,7 @@ namespace VPNShared
                     return;
                 }
 
-                var horrendousVariableToStopBadEvilCodeDoingDisgustingityWithEvilEvilNesting = Loadable<Account>.Instance.PlanCode != data.Plan.planCode;
+                var planChanged = Loadable<Account>.Instance.PlanCode != data.Plan.planCode;
                 Loadable<Details>.Instance.Name = data.Account.name;
                 Loadable<Details>.Instance.EmailAddress = data.Account.email;
                 Loadable<Details>.Instance.Username = data.Account.username;
@@ -190,7 +190,7 @@ namespace VPNShared
 
                 OnAccountDataUpdated();
 
-                if(horrendousVariableToStopBadEvilCodeDoingDisgustingityWithEvilEvilNesting)
+                if(planChanged)
                 {
                     FetchApiCallForSchedule();
                 }
@@ -342,7 +342,7 @@ namespace VPNShared
             Loadable<Secure>.SaveInstance();
             APIClient.EmailAddress = email;
             var request = new AuthRequest() { password = pwd };
-            var response = request.EndExectute(request.Execute(APIClient));
+            request.EndExecute(request.Execute(APIClient));
             PostLoginSetup();
         }
 

@@ -90,7 +90,7 @@ namespace VPNShared
 			CityRemoved.Invoke(this, city);
 		}
 
-		public void Update(string[] servers)
+		public void Update(string[] cities)
 		{			
 			lock(LOCK)
 			{
@@ -100,14 +100,14 @@ namespace VPNShared
 				}
 				CityNames.Clear();
 
-				foreach(var server in servers)
+				foreach(var city in cities)
 				{
-					if(CityNames.Contains(server))
+					if(CityNames.Contains(city))
 					{
 						continue;
 					}
 
-					CityNames.Add(server);
+					CityNames.Add(city);
 				}
 			}
 

@@ -53,6 +53,6 @@ namespace VPNShared.Annotations
                 Members = 0x2,
 
                 /// <summary>All member supposed to be marked[UsedImplicitly]</summary>
-                WithMembers = 0x3
+                WithMembers = Itself | Members
         }
 }

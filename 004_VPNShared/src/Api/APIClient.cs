@@ -64,7 +64,7 @@ namespace VPNShared
         /// Occurs when the API returns any response (regardless of success/failure)
         /// Do not throw from this event, it should be 100% safe, it will swallow unhanded exceptions.
         /// </summary>
-        public event AnyResponseHook ResponseRecieved;
+        public event AnyResponseHook ResponseReceived;
 
         /// <summary>
         /// Occurs when there is an authentication error - eg user removed account, or access token changed
@@ -104,7 +104,7 @@ namespace VPNShared
         /// <typeparam name="TResponse">The 1st type parameter.</typeparam>
         public BaseResponse<TResponse> ExecuteRequest<TResponse>(AbstractRequest<TResponse> request)
         {
-            return EndExecuteRequest(BeginExecuteRequest(request), request);;
+            return EndExecuteRequest(BeginExecuteRequest(request), request);
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace VPNShared
         /// <typeparam name="TResponse">The 1st type parameter.</typeparam>
         public BaseResponse<TResponse> EndExecuteRequest<TResponse>(IAsyncResult result, AbstractRequest<TResponse> request)
         {
-            return request.EndExectute(result);
+            return request.EndExecute(result);
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace VPNShared
         internal void NotifyRequestCompleted<TResponse>(AbstractRequest<TResponse> request, BaseResponse<TResponse> response)
         {
             //notify the api client
-            OnAnyResponseRecieved(AnyResponseData.FromResponseData(response.data, response.meta, request.GetType()));
+            OnAnyResponseReceived(AnyResponseData.FromResponseData(response.data, response.meta, request.GetType()));
 
             foreach (var hook in _hooks)
             {
@@ -202,12 +202,12 @@ namespace VPNShared
         /// Handle raising the any response event
         /// </summary>
         /// <param name="data">Data.</param>
-        protected virtual void OnAnyResponseRecieved(AnyResponseData data)
+        protected virtual void OnAnyResponseReceived(AnyResponseData data)
         {
             //try to invoke all the crappy client code - and eat exceptions so we don't screw down the pipeline
             try
             {
-                this.ResponseRecieved?.Invoke(data);
+                this.ResponseReceived?.Invoke(data);
             }
             catch (Exception ex)
             {

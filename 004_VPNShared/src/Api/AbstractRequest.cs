@@ -37,7 +37,7 @@ namespace VPNShared
 			_client = client;
 			return AsyncHelper<BaseResponse<TResponse>>.BeginExecute(execute, callback, true);
 		}
-		internal BaseResponse<TResponse> EndExectute(IAsyncResult result)
+		internal BaseResponse<TResponse> EndExecute(IAsyncResult result)
 		{
 			return AsyncHelper<BaseResponse<TResponse>>.EndExecute(result);
 		}
@@ -218,17 +218,17 @@ namespace VPNShared
 				//map common exception types
 				throw new ApiException((int)httpResponse.StatusCode, httpResponse.StatusDescription);
 			}
-			catch(ApiException ex2)
+			catch(ApiException apiException)
 			{ 
 				//log the data here as we're unable to log it in the WebException handler below
 				if(errorResponseObject.Count == 0)
 				{
-					Log.Error("API", ex2.ToString());
+					Log.Error("API", apiException.ToString());
 				}
 
-				if(ex2.StatusCode == 401)
+				if(apiException.StatusCode == 401)
 				{
-					_client.MarkAuthenticationInvalid(ex2.StatusCode, ex2.Message);
+					_client.MarkAuthenticationInvalid(apiException.StatusCode, apiException.Message);
 				}
 
 				throw;
@@ -298,8 +298,7 @@ namespace VPNShared
 				, postData
 				, requestTime);
 
-			var hmac = message.HashSHA256();
-			return hmac;
+			return message.HashSHA256();
 		}
 
 		protected virtual void PostProcessing(BaseResponse<TResponse> response) { }

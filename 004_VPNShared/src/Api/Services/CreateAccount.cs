@@ -42,9 +42,9 @@ namespace VPNShared
 
 		protected override object GetObjectForRequestLogging()
 		{
-			var obj = JsonConvert.SerializeObject(this);
+			var json = JsonConvert.SerializeObject(this);
 
-			var dict = JsonConvert.DeserializeObject<Dictionary<string, object>>(obj);
+			var dict = JsonConvert.DeserializeObject<Dictionary<string, object>>(json);
 			dict["password"] = "#####";
 			return dict;
 		}

@@ -172,11 +172,11 @@ namespace GUI.Mac
 			searchContainer.Layer.BorderColor = NSColor.Black.CGColor;
 			searchContainer.Layer.CornerRadius = 4;
 
-			var control = VPNApp.AppState.VPNController;
-			control.Connected += (object sender, VPNServer server, Exception error) => {
+			var controller = VPNApp.AppState.VPNController;
+			controller.Connected += (object sender, VPNServer server, Exception error) => {
 				HandleStateChange (ConnectionState.CONNECTED);
 			};
-			control.Disconnected += (object sender, VPNServer server, Exception error) => {
+			controller.Disconnected += (object sender, VPNServer server, Exception error) => {
 				HandleStateChange (ConnectionState.DISCONNECTED);
 			};
 

@@ -64,12 +64,12 @@ namespace GUI.Mac
 			View.Layer.BackgroundColor = NSColor.White.CGColor;
 			dividerView.Layer.BackgroundColor = NSColorExtensions.FromHex (NSColor.Clear, "#e4e4e4").CGColor;
 
-			var c = VPNApp.AppState.VPNController;
-			HandleStateChange (c.CurrentServer (), c.ConnectionState);
-			c.Connecting += (sender, server, error) => HandleStateChange (server, VPNShared.ConnectionState.CONNECTING);
-			c.Connected += (sender, server, error) => HandleStateChange (server, VPNShared.ConnectionState.CONNECTED);
-			c.Disconnecting += (sender, server, error) => HandleStateChange (server, VPNShared.ConnectionState.DISCONNECTING);
-			c.Disconnected += (sender, server, error) => HandleStateChange (server, VPNShared.ConnectionState.DISCONNECTED);
+			var controller = VPNApp.AppState.VPNController;
+			HandleStateChange (controller.CurrentServer (), controller.ConnectionState);
+			controller.Connecting += (sender, server, error) => HandleStateChange (server, VPNShared.ConnectionState.CONNECTING);
+			controller.Connected += (sender, server, error) => HandleStateChange (server, VPNShared.ConnectionState.CONNECTED);
+			controller.Disconnecting += (sender, server, error) => HandleStateChange (server, VPNShared.ConnectionState.DISCONNECTING);
+			controller.Disconnected += (sender, server, error) => HandleStateChange (server, VPNShared.ConnectionState.DISCONNECTED);
 
 			statusTitle.Clicked += OnStatusClicked;
 			lightImage.Clicked += OnStatusClicked;
@@ -81,11 +81,11 @@ namespace GUI.Mac
 
 		void OnStatusClicked (object sender, EventArgs e)
 		{
-			var c = VPNApp.AppState.VPNController.ConnectionState;
+			var state = VPNApp.AppState.VPNController.ConnectionState;
 			var server = VPNApp.AppState.VPNController.CurrentServer ();
 			var city = Loadable<ServerList>.Instance.GetCityForServer (server);
 			if (city != null) {
-				if ((c == VPNShared.ConnectionState.CONNECTED || c == VPNShared.ConnectionState.CONNECTING)) {
+				if (state == VPNShared.ConnectionState.CONNECTED || state == VPNShared.ConnectionState.CONNECTING) {
 					MainWindowController.Instance.ShowCity (city);
 				}
 			}
@@ -101,7 +101,7 @@ namespace GUI.Mac
 
 		void HandleStateChange (VPNShared.VPNServer server, VPNShared.ConnectionState newState)
 		{
-			InvokeOnMainThread ((Action)(() => {
+			InvokeOnMainThread (() => {
 				switch (newState) {
 				case VPNShared.ConnectionState.CONNECTED:
 					if (server == null) {
@@ -134,7 +134,7 @@ namespace GUI.Mac
 					break;
 				}
 
-			}));
+			});
 		}
 
 		#region Fields

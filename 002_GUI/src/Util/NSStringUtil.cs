@@ -24,7 +24,7 @@ namespace Util
                 {
                     break;
                 }
-                mutableAttributedString.AddAttributes(new CTStringAttributes { Font = new CTFont(font.FontName, font.PointSize) }, new NSRange((nint)index, (nint)searchTerm.Length));
+                mutableAttributedString.AddAttributes(new CTStringAttributes { Font = new CTFont(font.FontName, font.PointSize) }, new NSRange(index, searchTerm.Length));
                 index += searchTerm.Length;
             }
             return mutableAttributedString;

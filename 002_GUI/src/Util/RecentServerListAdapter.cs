@@ -28,7 +28,7 @@ namespace Util
         {
             internal RecentServerListAdapter RecentController { get { return Controller as RecentServerListAdapter; } }
 
-            private VPNCity GetServerForRow(int row)
+            private VPNCity GetCityForRow(int row)
             {
                 if (RecentController.Recents.Count > 0)
                 {
@@ -56,8 +56,7 @@ namespace Util
                     }
                 }
 
-                var cell2 = Controller.GetCell(tableView, GetServerForRow((int)row));
-                return cell2;
+                return Controller.GetCell(tableView, GetCityForRow((int)row));
             }
         }
         

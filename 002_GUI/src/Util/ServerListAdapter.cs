@@ -10,18 +10,18 @@ namespace Util
 {
     public class ServerListAdapter : NSObject
     {
-        internal ServerTableViewDelegate Del;
-        internal ServerTableViewDataSource Dat;
+        internal ServerTableViewDelegate TableDelegate;
+        internal ServerTableViewDataSource TableDataSource;
 
         public event EventHandler<VPNCity> CityPicked;
 
-        public ServerListAdapter(ServerTableViewDelegate deleg, ServerTableViewDataSource source)
+        public ServerListAdapter(ServerTableViewDelegate tableDelegate, ServerTableViewDataSource source)
         {
-            Del = deleg;
-            Dat = source;
+            TableDelegate = tableDelegate;
+            TableDataSource = source;
 
-            Del.Controller = this;
-            Dat.Controller = this;
+            TableDelegate.Controller = this;
+            TableDataSource.Controller = this;
         }
 
         public ServerListAdapter() : this(new ServerTableViewDelegate(), new ServerTableViewDataSource())
@@ -31,14 +31,14 @@ namespace Util
 
         public void BindTable(NSTableView table)
         {
-            table.DataSource = Dat;
-            table.Delegate = Del;
+            table.DataSource = TableDataSource;
+            table.Delegate = TableDelegate;
             table.ReloadData();
         }
 
-        public virtual ServerCell GetCell(NSTableView v, VPNCity city)
+        public virtual ServerCell GetCell(NSTableView tableView, VPNCity city)
         {
-            var cell = v.MakeView("ServerCell", this) as ServerCell;
+            var cell = tableView.MakeView("ServerCell", this) as ServerCell;
             cell.City = city;
 
             if (!cell.HasClickHandler)
@@ -78,8 +78,7 @@ namespace Util
 
             public override NSView GetViewForItem(NSTableView tableView, NSTableColumn tableColumn, nint row)
             {
-                var cell = Controller.GetCell(tableView, Controller.Cities[(int)row]);
-                return cell;
+                return Controller.GetCell(tableView, Controller.Cities[(int)row]);
             }
 
         }

@@ -17,9 +17,9 @@ namespace Util
             base.Update(cities);
         }
 
-        public override ServerCell GetCell(NSTableView v, VPNCity city)
+        public override ServerCell GetCell(NSTableView tableView, VPNCity city)
         {
-            ServerSearchCell cell = v.MakeView("ServerSearchCell", this) as ServerSearchCell;
+            ServerSearchCell cell = tableView.MakeView("ServerSearchCell", this) as ServerSearchCell;
             cell.City = city;
             cell.SearchTerm = _searchTerm;
            

@@ -12,15 +12,15 @@ using VPNShared;
 
 namespace Util
 {
-	public class StatusMenuManager : NSObject, INSMenuDelegate, ObjCRuntime.INativeObject, IDisposable
+	public class StatusMenuManager : NSObject, INSMenuDelegate
 	{
 		public StatusMenuManager ()
 		{
 			Loadable<Favourites>.Instance.CityAdded += Favourites_Instance_Changed;
 			Loadable<Favourites>.Instance.CityRemoved += Favourites_Instance_Changed;
-			Loadable<Favourites>.Instance.Updated += (sender, e) => InvokeOnMainThread ((Action)(() => {
+			Loadable<Favourites>.Instance.Updated += (sender, e) => InvokeOnMainThread (() => {
 				Refresh ();
-			}));
+			});
 
 			Engine.Mac.VPNApp.AppState.VPNController.Connected += VPNApp_AppState_VPNController_Changed;
 			Engine.Mac.VPNApp.AppState.VPNController.Connecting += VPNApp_AppState_VPNController_Changed;
@@ -41,13 +41,13 @@ namespace Util
 			if (Timer == null) {
 				Timer = new Timer (1000);
 				Timer.AutoReset = true;
-				Timer.Elapsed += (sender, e) => InvokeOnMainThread ((Action)(() => {
+				Timer.Elapsed += (sender, e) => InvokeOnMainThread (() => {
 					if (ConnectItem != null) {
 						if (Engine.Mac.VPNApp.AppState.VPNController.IsConnected) {
 							ConnectItem.Title = ConnectedTitle;
 						}
 					}
-				}));
+				});
 				Timer.Enabled = true;
 			}
 		}
@@ -72,16 +72,16 @@ namespace Util
 
 		void VPNApp_AppState_VPNController_Changed (object sender, VPNServer server, Exception error)
 		{
-			InvokeOnMainThread ((Action)(() => {
+			InvokeOnMainThread (() => {
 				Refresh ();
-			}));
+			});
 		}
 
 		void Favourites_Instance_Changed (object sender, VPNCity city)
 		{
-			InvokeOnMainThread ((Action)(() => {
+			InvokeOnMainThread (() => {
 				Refresh ();
-			}));
+			});
 		}
 
 		#region Methods

@@ -51,8 +51,8 @@ namespace Util
 			}
 
 			try {	
-				NSAlignmentFeedbackFilter f = new NSAlignmentFeedbackFilter (); //introduced in El Capitan - instantiating throws exception on earlier OS Xs
-				if (f == null) {
+				NSAlignmentFeedbackFilter filter = new NSAlignmentFeedbackFilter (); //introduced in El Capitan - instantiating throws exception on earlier OS Xs
+				if (filter == null) {
 					_elcap = false;
 					return IsElCapitanOrHigher ();
 				}

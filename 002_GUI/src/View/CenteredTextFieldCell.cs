@@ -7,8 +7,8 @@ namespace View
 	[Register("CenteredTextFieldCell")]
 	public class CenteredTextFieldCell : NSTextFieldCell
 	{
-		public CenteredTextFieldCell(IntPtr p)
-			: base(p)
+		public CenteredTextFieldCell(IntPtr handle)
+			: base(handle)
 		{
 		}
 

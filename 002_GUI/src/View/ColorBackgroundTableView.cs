@@ -8,7 +8,7 @@ namespace View
 	[Register("ColorBackgroundTableView")]
 	public class ColorBackgroundTableView : NSTableView
 	{
-		public ColorBackgroundTableView (IntPtr p) : base(p) {}
+		public ColorBackgroundTableView (IntPtr handle) : base(handle) {}
 
 		public override void DrawBackground (CoreGraphics.CGRect clipRect)
 		{

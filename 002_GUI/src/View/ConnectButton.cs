@@ -108,7 +108,7 @@ namespace View
                 var tintedImage = ((NSImage)NSImage.ImageNamed("button_loading").Copy());
                 tintedImage.LockFocus();
                 tintColor.SetFill();
-                NSRectFillUsingOperation(new CGRect(0, 0, (float)tintedImage.Size.Width, (float)tintedImage.Size.Height), (int)NSCompositingOperation.SourceAtop);
+                NSRectFillUsingOperation(new CGRect(0, 0, tintedImage.Size.Width, tintedImage.Size.Height), (int)NSCompositingOperation.SourceAtop);
                 tintedImage.UnlockFocus();
                 image.Image = tintedImage;
             } else {

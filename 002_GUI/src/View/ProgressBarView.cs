@@ -56,7 +56,7 @@ namespace View
 			{
 				_progress = value;
 
-				BarLayer.Frame =  new CGRect(Layer.Bounds.X,Layer.Bounds.Y,Layer.Bounds.Width*(nfloat)_progress,Layer.Bounds.Height);	
+				BarLayer.Frame =  new CGRect(Layer.Bounds.X,Layer.Bounds.Y,Layer.Bounds.Width*_progress,Layer.Bounds.Height);	
 				BarLayer.SetNeedsDisplay ();
 			}
 		}

@@ -28,7 +28,7 @@ namespace View
 		public bool HasClickHandler { get {return ServerCellClicked != null;} }
 		public bool HasDoubleClickHandler { get { return ServerCellDoubleClicked != null;} }
 
-		public ServerCell (IntPtr p) : base(p) {}
+		public ServerCell (IntPtr handle) : base(handle) {}
 		
 		public override void AwakeFromNib ()
 		{

@@ -83,12 +83,12 @@ namespace View
 
 		NSAttributedString ButtonTitleWithString (string title, NSFont font)
 		{
-			var p = new NSMutableParagraphStyle ();
-			p.Alignment = NSTextAlignment.Center;
+			var paragraphStyle = new NSMutableParagraphStyle ();
+			paragraphStyle.Alignment = NSTextAlignment.Center;
 
 			return new NSAttributedString (title, font,
-					       NSColor.White, null, null, null, null, 0, 0,
-					       p);
+					       NSColor.White, null, null, null, null, NSUnderlineStyle.None, NSUnderlineStyle.None,
+					       paragraphStyle);
 		}
 
 		void SetupButtons()
@@ -168,7 +168,7 @@ namespace View
 			var cities = Loadable<ServerList>.Instance.Cities
 							 .Where (arg => arg.CanUseWithPlan)
 							 .OrderBy (arg => arg.City)
-							 .ToList();;
+							 .ToList();
 
 			startupSectionTitle.StringValue = GetText.L._ ("STARTUP");
 

@@ -67,11 +67,6 @@ namespace View
             this.Label = label;
             AddSubview(label);
 
-            try{
-                NSView animator = (NSView)this.Animator;
-            }catch{
-            }
-
             Initialize();
         }
 
@@ -93,7 +88,7 @@ namespace View
 
         public void PinToView(NSView view){
             this.Frame = new CGRect (VIEW_PADDING, (view.Frame.Height - HEIGHT - VIEW_PADDING), view.Frame.Width - VIEW_PADDING * 2, HEIGHT);
-            this.Background.Frame = this.Bounds.Inset ((float)4,(float)4);
+            this.Background.Frame = this.Bounds.Inset (4, 4);
             this.Label.Frame = new CGRect (TEXT_X_PADDING, (Frame.Height / 2 - this.Label.Frame.Height/2 + 1), Frame.Width - (TEXT_X_PADDING*2), Label.Frame.Height);
             view.AddSubview (this);
             this.AlphaValue = 0;

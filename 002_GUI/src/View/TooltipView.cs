@@ -32,10 +32,6 @@ namespace View
 			label.SizeToFit ();
 			RecalcSize ();
 			triangleXOffset = (float)Frame.Width / 2.0f;
-			try {
-				var a = Animator as NSView;
-			} catch (Exception) {
-			}
 			Initialize ();
 		}
 
@@ -58,7 +54,7 @@ namespace View
 		}
 
 		#region Methods
-		public void ShowAtPoint (CGPoint p, NSView inView)
+		public void ShowAtPoint (CGPoint point, NSView inView)
 		{
 			while (Frame.Width > inView.Frame.Width && label.Font.PointSize > 5) {
 				label.Font = NSFont.SystemFontOfSize (label.Font.PointSize - 1);
@@ -68,11 +64,11 @@ namespace View
 
 			inView.AddSubview (this);
 		
-			if (p.X + (Frame.Width / 2) > inView.Frame.Width - WINDOW_PADDING) {
-				Frame = new CGRect (inView.Frame.Width - WINDOW_PADDING - Frame.Width, p.Y, Frame.Width, Frame.Height);
-				triangleXOffset = (float)p.X - (float)Frame.X;
+			if (point.X + (Frame.Width / 2) > inView.Frame.Width - WINDOW_PADDING) {
+				Frame = new CGRect (inView.Frame.Width - WINDOW_PADDING - Frame.Width, point.Y, Frame.Width, Frame.Height);
+				triangleXOffset = (float)point.X - (float)Frame.X;
 			} else {
-				Frame = new CGRect (p.X - Frame.Width / 2, p.Y, Frame.Width, Frame.Height);
+				Frame = new CGRect (point.X - Frame.Width / 2, point.Y, Frame.Width, Frame.Height);
 			}
 
 			AlphaValue = 0;

@@ -49,9 +49,7 @@ namespace XIB
         {
             get
             {
-                var inst = _instance ?? new ServerConnectViewController();
-                _instance = inst;
-                return inst;
+                return _instance ?? (_instance = new ServerConnectViewController());
             }
         }
 
@@ -206,8 +204,8 @@ namespace XIB
             upgradeMessageLbl.StringValue = NotInPlanMessage;
             discountLabel.StringValue = DiscountMessage.ToUpper();
 
-            ((upgradeMessageLbl.Animator as NSTextField)).Hidden = City.CanUseWithPlan;
-            ((discountLabel.Animator as NSTextField)).Hidden = City.CanUseWithPlan || !HasDiscount;
+            (upgradeMessageLbl.Animator as NSTextField).Hidden = City.CanUseWithPlan;
+            (discountLabel.Animator as NSTextField).Hidden = City.CanUseWithPlan || !HasDiscount;
 
             fieldsContainer.Hidden = true;
 

@@ -63,10 +63,7 @@ namespace Engine.Mac
         {
             var pid = Process.GetCurrentProcess().Id;
 
-            var newGuiFolder = AppInfo.AppDirectory;
-
-            var appPath = newGuiFolder;
-            appPath = Path.GetFullPath(appPath + string.Format("./../MacOS/{0}", Loadable<Config>.Instance.BrandName));
+            var appPath = Path.GetFullPath(AppInfo.AppDirectory + string.Format("./../MacOS/{0}", Loadable<Config>.Instance.BrandName));
             if (!File.Exists(appPath))
                 appPath = Path.GetFullPath(AppInfo.AppDirectory + "./../MacOS/GUI.Mac");
             var commandToRun = "kill {0}; {1} --relaunch".format(pid, ShellQuote(appPath.TrimEnd(new char[] { '/' })));
@@ -75,7 +72,7 @@ namespace Engine.Mac
             {
                 if (e != null)
                 {
-					Log.Error("UPDATES", ((NSObject)e).Description);
+					Log.Error("UPDATES", e.Description);
                 }
             }));
         }

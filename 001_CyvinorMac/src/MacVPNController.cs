@@ -58,7 +58,7 @@ namespace Engine.Mac
 
         private void checkForExistingConnections(Action<bool> found)
         {
-            VPNApp.HelperClient.GetConnectionHostnameForConnectionWithName(connectionName, new Action<NSString, NSError>((hostname, arg2) =>
+            VPNApp.HelperClient.GetConnectionHostnameForConnectionWithName(connectionName, new Action<NSString, NSError>((hostname, error) =>
             {
                 if (hostname != null && hostname.ToString().Length > 0)
                 {

@@ -8,8 +8,7 @@ namespace Engine.Mac
 		public static bool InstallVPNHelperTool()
 		{
 			var tool = new VPNHelperClient();
-			var result = tool.InstallHelperTool();
-			return result;
+			return tool.InstallHelperTool();
 		}
     }
 }

@@ -79,7 +79,7 @@ namespace libVPNNative
 		void Destroy ();
 	}
 
-	public delegate void StatusCallback (VPNConnectionStatus arg0, NSError arg1);
+	public delegate void StatusCallback (VPNConnectionStatus status, NSError error);
 
 	public delegate void InterruptedCallback ();
 }

@@ -440,7 +440,7 @@ namespace VPNShared
             }
             catch (ApiException ex)
             {
-                if (ex.StatusCode == 409) //conflict
+                if (ex.StatusCode == (int)HttpStatusCode.Conflict)
                 {
                     Login(email, pwd);
                     return;

@@ -84,7 +84,7 @@ namespace VPNShared
 
 			var processed = deserialiseResponse(response);
 
-			if(processed.meta.statusCode == 200)
+			if(processed.meta.statusCode == (int)HttpStatusCode.OK)
 			{
 				PostProcess(processed);
 			}
@@ -105,9 +105,9 @@ namespace VPNShared
 			{
 				var processed = JsonConvert.DeserializeObject<BaseResponse<TResponse>>(json);
 
-				if(processed.meta.statusCode != 200)
+				if(processed.meta.statusCode != (int)HttpStatusCode.OK)
 				{
-					if(processed.meta.statusCode == 401)
+					if(processed.meta.statusCode == (int)HttpStatusCode.Unauthorized)
 					{
 						_client.MarkAuthenticationInvalid(processed.meta.statusCode, processed.meta.statusMessage);
 					}
@@ -154,7 +154,7 @@ namespace VPNShared
 
 			var processed = deserialiseResponse(response);
 
-			if(processed.meta.statusCode == 200)
+			if(processed.meta.statusCode == (int)HttpStatusCode.OK)
 			{
 				PostProcess(processed);
 			}
@@ -226,7 +226,7 @@ namespace VPNShared
 					Log.Error("API", apiException.ToString());
 				}
 
-				if(apiException.StatusCode == 401)
+				if(apiException.StatusCode == (int)HttpStatusCode.Unauthorized)
 				{
 					_client.MarkAuthenticationInvalid(apiException.StatusCode, apiException.Message);
 				}

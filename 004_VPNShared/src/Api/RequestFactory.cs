@@ -75,19 +75,19 @@ namespace VPNShared
 		{
 			if(_allowUnsafeHeadersSet) return;
 
-			Assembly a = Assembly.GetAssembly(typeof(SettingsSection));
-			if(a != null)
+			Assembly netAssembly = Assembly.GetAssembly(typeof(SettingsSection));
+			if(netAssembly != null)
 			{
-				Type t = a.GetType("System.Net.Configuration.SettingsSectionInternal");
-				if(t != null)
+				Type settingsType = netAssembly.GetType("System.Net.Configuration.SettingsSectionInternal");
+				if(settingsType != null)
 				{
-					object section = t.InvokeMember("Section", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.GetProperty, null, null, new object[] { });
+					object section = settingsType.InvokeMember("Section", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.GetProperty, null, null, new object[] { });
 					if(section != null)
 					{
-						FieldInfo fi = t.GetField("useUnsafeHeaderParsing", BindingFlags.NonPublic | BindingFlags.Instance);
-						if(fi != null)
+						FieldInfo useUnsafeHeaderParsing = settingsType.GetField("useUnsafeHeaderParsing", BindingFlags.NonPublic | BindingFlags.Instance);
+						if(useUnsafeHeaderParsing != null)
 						{
-							fi.SetValue(section, true);
+							useUnsafeHeaderParsing.SetValue(section, true);
 						}
 					}
 				}
@@ -99,8 +99,8 @@ namespace VPNShared
 		static void configureServicePoint(Uri uri)
 		{
 			ServicePointManager.Expect100Continue = false;
-			ServicePoint sp = ServicePointManager.FindServicePoint(uri);
-			sp.ConnectionLimit = 1000; //don't limit connections			
+			ServicePoint servicePoint = ServicePointManager.FindServicePoint(uri);
+			servicePoint.ConnectionLimit = 1000; //don't limit connections			
 		}
 	}
 }
